@@ -1,0 +1,29 @@
+using System.Diagnostics;
+using System.Text;
+using System.Windows.Forms;
+
+namespace winboingo
+{
+    /// <summary>
+    /// This class redirects TraceListener messages to Bal.Trace.
+    /// </summary>
+    class BalTraceListener : TraceListener
+    {
+        private readonly StringBuilder PartialLine = new StringBuilder();
+
+        public override void Write(string message)
+        {
+            PartialLine.Append(message);
+            if (PartialLine.Length > 0 && PartialLine[PartialLine.Length - 1] == '\n')
+            {
+                WriteLine(PartialLine.ToString());
+                PartialLine.Length = 0;
+            }
+        }
+
+        public override void WriteLine(string message)
+        {
+            Bal.Trace(message);
+        }
+    }
+}

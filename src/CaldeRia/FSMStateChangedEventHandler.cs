@@ -1,0 +1,4 @@
+namespace CaldeRia
+{
+    public delegate void FSMStateChangedEventHandler(object sender, FSMEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace CaldeRia
+{
+    internal delegate void Invoker();
+}

@@ -1,0 +1,7 @@
+namespace CaldeRia
+{
+    /// <summary>
+    /// Generic FSM action function thingy
+    /// </summary>
+    public delegate void ZeroAction();
+}

@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.BWF;
+
+namespace CaldeRia
+{
+    public partial class NoWiFiAvailable : UserControl
+    {
+        private FSM _fsm;
+
+        public NoWiFiAvailable(FSM fsm)
+        {
+            InitializeComponent();
+            _fsm = fsm;
+        }
+    }
+}

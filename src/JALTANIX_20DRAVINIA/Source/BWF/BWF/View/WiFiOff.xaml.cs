@@ -1,0 +1,17 @@
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.BWF;
+
+namespace CaldeRia
+{
+    public partial class WiFiOff : UserControl
+    {
+        private FSM _fsm;
+
+        public WiFiOff(FSM fsm)
+        {
+            InitializeComponent();
+            _fsm = fsm;
+        }
+    }
+}
