@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace winboingo
+{
+    public class AboutForm : DraviniaForm
+    {
+    }
+}
