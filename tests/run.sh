@@ -3,7 +3,7 @@
 set -u
 cd "$(dirname "$0")/.."
 dotnet build Dravinia.slnx -nologo -v q || exit 1
-runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 status=0
 passed=0
 failed=0
