@@ -1,13 +1,46 @@
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using winboingo.Properties;
 using Xunit;
 
 namespace winboingo.Tests
 {
+    [Collection("Program")]
     public class StartTests
     {
-        [Fact]
-        public void Placeholder()
+        readonly ProgramFixture Fixture;
+
+        public StartTests(ProgramFixture fixture)
         {
-            Assert.True(true);
+            Fixture = fixture;
+        }
+
+        string TrayItem(string name)
+        {
+            var item = (ToolStripMenuItem)typeof(MainNotifyIcon).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Program.MainForm);
+            return Fixture.OnUi(() => item.Text);
+        }
+
+        [Fact]
+        public void TrayStatusFollowsTheEngine()
+        {
+            Fixture.World("radio=off\n", () => TrayItem("statusToolStripMenuItem") == Resources.MVS_WIFI_OFF_STATUS);
+            Fixture.World("radio=on\nnetwork=none\n", () => TrayItem("statusToolStripMenuItem") == Resources.MVS_NO_DRAVINIA_STATUS);
+            Fixture.World(ProgramFixture.DraviniaWorld, () => TrayItem("statusToolStripMenuItem") == Resources.MVS_DRAVINIA_AVAILABLE_STATUS);
+            Assert.Equal(Resources.MVS_DRAVINIA_AVAILABLE_BUTTON, TrayItem("logoutToolStripMenuItem"));
+            Fixture.World("radio=on\nnetwork=free\nssid=Cafe\n", () => TrayItem("statusToolStripMenuItem") == Resources.MVS_OPEN_AVAILABLE_STATUS);
+            Assert.Equal(Resources.MVS_OPEN_AVAILABLE_BUTTON, TrayItem("logoutToolStripMenuItem"));
+        }
+
+        [Fact]
+        public void StaleTokensAreImportedEncrypted()
+        {
+            Assert.True(Program.Activated);
+            Assert.Equal("user@example.com", Program.Username);
+            Assert.Equal("secret", Program.Password);
+            Assert.NotEqual("secret", (string)Program.CUKey.GetValue("password"));
+            Assert.False(File.Exists(Fixture.DataFolder + "tokens.bldata"));
         }
     }
 }

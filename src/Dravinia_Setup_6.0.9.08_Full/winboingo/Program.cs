@@ -45,6 +45,10 @@ namespace winboingo
 
 			Trace.AutoFlush = true;
 
+			// the installer sets DataPath; without it, use the data folder shipped beside the program
+			if (LMKey == null || LMKey.GetValue("DataPath") == null)
+				Registry.LocalMachine.CreateSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND).SetValue("DataPath", Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "data") + Path.DirectorySeparatorChar);
+
 			if (!Activated)
 			{
 				try {
