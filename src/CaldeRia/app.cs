@@ -10,58 +10,6 @@ using Microsoft.Win32;
 
 namespace CaldeRia
 {
-    public enum FSMState {
-        INITIAL = 0,
-        DISCOVER,
-        ACTIVATE,
-        NO_WIFI,
-        NO_WIFI_AVAILABLE,
-        FREE_WIFI_AVAILABLE,
-        GOING_ONLINE,
-        JUST_CHECKING,
-        GO_ONLINE_SUCCESS,
-        GOING_OFFLINE_FREE,
-        CAPTCHA,
-        ONLINE,
-        GOING_ONLINE_CANCELING,
-        GO_ONLINE_FAILED,
-        GOING_OFFLINE_DRAVINIA,
-        GOING_OFFLINE_DRAVINIA_LOST,
-        GOING_OFFLINE_CANCELING,
-        GO_OFFLINE_FAILED,
-        MAX
-    };
-
-    public enum FSMEvent {
-        ACTIVATE = 0,
-        ASK_TELL_ACKNOWLEDGED,
-        ASK_TELL_APPROVED,
-        ASK_TELL_REJECTED,
-        DRAVINIA_CONNECT_FAIL,
-        DRAVINIA_CONNECT_OK,
-        DRAVINIA_DETECTED,
-        DRAVINIA_DISCONNECTED,
-        DRAVINIA_TRIED,
-        CAPTCHA_SOLVED,
-        CAPTCHA_FAILED,
-        CAPTCHA_NEEDED,
-        CONFIG_UPDATED,
-        DISCOVER,
-        DISCOVER_OFFLINE,
-        OFFLINE_DETECTED,
-        FREE_CONNECT_FAIL,
-        FREE_CONNECT_OK,
-        FREE_DETECTED,
-        FREE_DISCONNECTED,
-        FREE_TRIED,
-        INTERNET_DISCONNECTED,
-        SHOW_UI_COMMAND,
-        USER_MODE_CHANGED,
-        USER_WIFI_CHANGED,
-        USER_WIFI_AVAILABLE,
-        MAX
-    }
-
     public static class FSMStateExtensions
     {
         static string[] _strings = { /* INITIAL             => */ Resources.ActionTitleInitial,

@@ -46,6 +46,10 @@ namespace CaldeRia
         public static readonly string UIEventSettingsAutoConnectHelp = "ACCOUNT_MORE_INFO_AUTO_CONNECT_FREE";
         public static readonly string UIEventMiniGUISecureOfferLink = "MINI_GUI_SECURE_OFFER_LINK";
 
+        // Captcha answer types
+        public static readonly Bal.CaptchaTypes CaptchaTypeImage = Bal.CaptchaTypes.TYPE_IMAGE;
+        public static readonly Bal.CaptchaTypes CaptchaTypeText = Bal.CaptchaTypes.TYPE_TEXT;
+
         // GA event mnemonics
         public static readonly string GAEventPV = "PAGE_VIEW_";
         public static readonly string GAEventPVMini = GAEventPV + "MINI_";

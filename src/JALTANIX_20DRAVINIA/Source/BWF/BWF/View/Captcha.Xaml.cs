@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Net;
 using CaldeRia;
-using Microsoft.BWF;
 
 namespace CaldeRia
 {
@@ -91,7 +90,7 @@ namespace CaldeRia
 
         private void Cancel_Button_Click(object sender, RoutedEventArgs e)
         {
-            Bal.ReportUiReason(Microsoft.BWF.Constants.UIEventCaptchaCancel);
+            Bal.ReportUiReason(Constants.UIEventCaptchaCancel);
             _fsm.GoToNext(FSMEvent.Discover); // Go back to the very beginning.
         }
 
@@ -103,7 +102,7 @@ namespace CaldeRia
             {
                 _cookie = this.Cookie,
                 _answerValue = image ? imageAnswer.Text : textAnswer.Text,
-                _answerType = (Bal.CaptchaTypes)(image ? Microsoft.BWF.Constants.CaptchaTypeImage : Microsoft.BWF.Constants.CaptchaTypeText) // Actually, text and audio are the same as far as dowload server is concerned.
+                _answerType = (Bal.CaptchaTypes)(image ? Constants.CaptchaTypeImage : Constants.CaptchaTypeText) // Actually, text and audio are the same as far as dowload server is concerned.
             };
 
             Config.CaptchaJustAnswered = true;
@@ -149,7 +148,7 @@ namespace CaldeRia
             if (bmi == null)
             {
                 // There was a failure with the download, so set an error message    
-                Bal.ReportUiReason(Microsoft.BWF.Constants.UIEventCaptchaImageFailure);
+                Bal.ReportUiReason(Constants.UIEventCaptchaImageFailure);
                 _imageError = true;
                 errorText.Visibility = Visibility.Visible;
 
@@ -201,7 +200,7 @@ namespace CaldeRia
                 // There was a failure with the download, so set an error message    
                 _textError = true;
 
-                Bal.ReportUiReason( Microsoft.BWF.Constants.UIEventCaptchaTextFailure);
+                Bal.ReportUiReason( Constants.UIEventCaptchaTextFailure);
 
                 errorText.Visibility = Visibility.Visible;
                 puzzleString = CaldeRia.Properties.Resources.CaptchaFailedTextDownload;

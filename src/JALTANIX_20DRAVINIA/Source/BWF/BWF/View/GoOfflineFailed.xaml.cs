@@ -2,7 +2,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using CaldeRia;
-using Microsoft.BWF;
 
 namespace CaldeRia
 {
