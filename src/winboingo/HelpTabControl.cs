@@ -19,7 +19,7 @@ namespace winboingo
 		
 		public void ContactUs()
 		{
-			Help.Navigate(Path.Combine(Program.DataPath, "help.html#contactus"));
+			Help.NavigateGet(Path.Combine(Program.DataPath, "help.html#contactus"));
 		}
 		
 		[System.Diagnostics.DebuggerStepThrough]

@@ -587,7 +587,9 @@ namespace winboingo {
                 connectTabControl.loginStatus.UpdateData();
                 Icon = Program.MainView.VPNState == MainView.VPN.CONNECTED ? Resources.vpn : Resources.Dravinia;
 
-                if (!Program.Activated && !this.browserLockout.Visible) {
+                if (Program.Activated) {
+                    browserLockout.Visible = false;
+                } else if (!this.browserLockout.Visible) {
                     Signup();
                 }
 
