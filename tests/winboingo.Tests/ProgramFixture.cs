@@ -15,6 +15,8 @@ namespace winboingo.Tests
     {
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "winboingo-tests-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
         public readonly string WorldFile;
+        public readonly bool StartActivated;
+        public readonly string StartUsername, StartPassword, StoredPassword;
         int stamp;
 
         public const string DraviniaWorld = "radio=on\nnetwork=dravinia\nssid=Dravinia\nbssid=00:11:22:33:44:55\naccount=user@example.com\npassword=secret\n";
@@ -35,6 +37,11 @@ namespace winboingo.Tests
             main.IsBackground = true;
             main.Start();
             Assert.True(WaitFor(() => Program.MainView != null && Program.MainForm != null && Program.MainForm.IsHandleCreated), "Program.Main did not start");
+            // what the start imported, before the tests change the account
+            StartActivated = Program.Activated;
+            StartUsername = Program.Username;
+            StartPassword = Program.Password;
+            StoredPassword = (string)Program.CUKey.GetValue("password");
         }
 
         // Replaces the world the engine sees, then waits until the program shows the expected state.

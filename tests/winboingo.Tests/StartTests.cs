@@ -36,10 +36,10 @@ namespace winboingo.Tests
         [Fact]
         public void StaleTokensAreImportedEncrypted()
         {
-            Assert.True(Program.Activated);
-            Assert.Equal("user@example.com", Program.Username);
-            Assert.Equal("secret", Program.Password);
-            Assert.NotEqual("secret", (string)Program.CUKey.GetValue("password"));
+            Assert.True(Fixture.StartActivated);
+            Assert.Equal("user@example.com", Fixture.StartUsername);
+            Assert.Equal("secret", Fixture.StartPassword);
+            Assert.NotEqual("secret", Fixture.StoredPassword);
             Assert.False(File.Exists(Fixture.DataFolder + "tokens.bldata"));
         }
     }
