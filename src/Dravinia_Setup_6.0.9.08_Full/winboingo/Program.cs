@@ -245,7 +245,7 @@ namespace winboingo
 				String slabel = Resources.ResourceManager.GetString(m.Groups[2].Value) ?? m.Groups[2].Value;
 				s = s.Remove(m.Index, m.Length);
 				s = s.Insert(m.Index, slabel);
-				ll.Links.Add(new LinkLabel.Link { Name = m.Groups[1].Value, Start = m.Index, Length = slabel.Length });
+				ll.Links.Add(new LinkLabel.Link(m.Index, slabel.Length) { Name = m.Groups[1].Value });
 				m = r.Match(s, m.Index);
 			}
 			ll.Text = s;
