@@ -9,8 +9,10 @@
 // file every 200 ms and, when it changed, re-reads it and raises StatusChanged(true) if the status it describes
 // changed (going out of range, to another network, or radio off drops the connection). Connect, Login,
 // CaptchaResponse, BmsContinue, Disconnect, Update and the VPN calls answer on a background thread after a short
-// delay, connecting ones with Progress steps, as the engine does. The engine log (boingolog.txt in the program's
-// data folder) gets the ReportUiReason*, ReportUpdate and Trace lines while Logging is on.
+// delay, as the engine does; the connecting ones raise Progress steps (CaldeRia takes every Progress for going
+// online). A status change that an operation makes is told by its answer; StatusChanged(false) follows only a
+// cancelled one. The engine log (boingolog.txt in the program's data folder) gets the ReportUiReason*,
+// ReportUpdate and Trace lines while Logging is on.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -170,8 +172,13 @@ public static class Bal
                 GoOnline(NetworkTypes.DRAVINIA);
             LastError = err;
             cb(err);
-            if (err == Errors.SUCCESS)
+            if (err == Errors.SUCCESS) {
+                // The engine carried the login on by itself: it ends like an auto-connect.
+                var completed = AutoConnectCompleted;
+                if (completed != null)
+                    completed(err, NetworkTypes.DRAVINIA);
                 AfterLogin();
+            }
         });
     }
 
@@ -197,13 +204,15 @@ public static class Bal
                     Connected = NetworkTypes.NONE;
                     vpnLost = VpnUp;
                     VpnUp = false;
+                    Reported = Status;
                 }
             }
             if (vpnLost)
                 RaiseVpnStatus(Errors.SUCCESS, VpnStatusReason.POST_DISCONNECT);
             LastError = err;
             cb(err);
-            Report(false);
+            if (err == Errors.CANCELLED)
+                Report(false, true);
         });
     }
 
@@ -421,14 +430,19 @@ public static class Bal
         }
     }
 
-    // Raises StatusChanged when the status differs from the one last raised.
-    private static void Report(bool pop)
+    // What StatusChanged tells of.
+    private static string Status {
+        get { return NetworkStatus + "|" + AvailableNetwork + "|" + RadioPower + "|" + Ap; }
+    }
+
+    // Raises StatusChanged when the status differs from the one the program knows (or always: after a cancel,
+    // which leaves the program waiting for the status).
+    private static void Report(bool pop, bool always = false)
     {
         lock (Lock) {
-            string now = NetworkStatus + "|" + AvailableNetwork + "|" + RadioPower + "|" + Ap;
-            if (now == Reported)
+            if (Status == Reported && !always)
                 return;
-            Reported = now;
+            Reported = Status;
         }
         var h = StatusChanged;
         if (h != null)
@@ -479,6 +493,8 @@ public static class Bal
     {
         LastError = err;
         cb(err, type);
+        if (err == Errors.CANCELLED)
+            Report(false, true);
     }
 
     private static void Connecting(int op, NetworkTypes type, ConnectCompletedCallback cb)
@@ -517,7 +533,6 @@ public static class Bal
             Finish(cb, err, network);
             if (err == Errors.SUCCESS)
                 AfterLogin();
-            Report(false);
         }
     }
 
@@ -547,7 +562,6 @@ public static class Bal
             GoOnline(network);
             Finish(cb, Errors.SUCCESS, network);
             AfterLogin();
-            Report(false);
         } else if (W("bms_url") == "") {
             int cookie = NewCookie(StageLogin);
             Finish(cb, Errors.SERVER_UNAVAILABLE, network);
@@ -591,11 +605,13 @@ public static class Bal
                 && AvailableNetwork == NetworkTypes.DRAVINIA && Connected == NetworkTypes.NONE;
     }
 
+    // Connected; the program learns it from the operation's answer, not from StatusChanged.
     private static void GoOnline(NetworkTypes network)
     {
         lock (Lock) {
             Connected = network;
             ConnectedAp = Ap;
+            Reported = Status;
         }
     }
 
