@@ -1,0 +1,360 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Windows.Threading;
+
+namespace CaldeRia
+{
+    /// <summary>
+    /// The state machine behind the pages: the pages, the tray icon, the notifier and the BAL callbacks
+    /// hand it events, and it tells its listeners (MainView, Notifier, TrayIcon) the new state on the UI thread.
+    /// </summary>
+    public class FSM
+    {
+        private readonly object _lock = new object();
+        private readonly Queue<FSMEventArgs> _pending = new Queue<FSMEventArgs>();
+        private FSMStateChangedEventHandler _stateChanged;
+        private Dispatcher _dispatcher;
+        private volatile FSMState _currentState = FSMState.Initial;
+        private bool _raising;
+        private bool _shutdown;
+
+        public FSM()
+        {
+            // the first listener is told that we are in the Initial state
+            _pending.Enqueue(new FSMEventArgs { _event = FSMEvent.AnyOther });
+        }
+
+        /// <summary>
+        /// Raised on the dispatcher of the thread that subscribed first (the UI thread), one state at a time.
+        /// </summary>
+        public event FSMStateChangedEventHandler FSMStateChanged
+        {
+            add
+            {
+                lock (_lock)
+                {
+                    _stateChanged += value;
+                    if (_dispatcher == null)
+                    {
+                        // start once the window and its companions have all subscribed
+                        _dispatcher = Dispatcher.CurrentDispatcher;
+                        _dispatcher.BeginInvoke(DispatcherPriority.Normal, new Invoker(Run));
+                    }
+                }
+            }
+            remove
+            {
+                lock (_lock)
+                {
+                    _stateChanged -= value;
+                }
+            }
+        }
+
+        public FSMState CurrentState
+        {
+            get { return _currentState; }
+        }
+
+        public void GoToNext(FSMEvent fsmEvent)
+        {
+            GoToNext(fsmEvent, false, null);
+        }
+
+        public void GoToNext(FSMEvent fsmEvent, bool suppressPop)
+        {
+            GoToNext(fsmEvent, suppressPop, null);
+        }
+
+        public void GoToNext(FSMEvent fsmEvent, object data)
+        {
+            GoToNext(fsmEvent, false, data);
+        }
+
+        /// <summary>
+        /// Tells the listeners the current state again.
+        /// </summary>
+        public void Refresh()
+        {
+            GoToNext(FSMEvent.Refresh, true, null);
+        }
+
+        /// <summary>
+        /// No more state changes (the application is exiting).
+        /// </summary>
+        public void Shutdown()
+        {
+            lock (_lock)
+            {
+                _shutdown = true;
+                _pending.Clear();
+            }
+        }
+
+        // Can be called from any thread, and from inside a FSMStateChanged handler.
+        private void GoToNext(FSMEvent fsmEvent, bool suppressPop, object data)
+        {
+            Dispatcher dispatcher;
+            lock (_lock)
+            {
+                if (_shutdown)
+                {
+                    return;
+                }
+                _pending.Enqueue(new FSMEventArgs { _event = fsmEvent, _suppressPop = suppressPop, _data = data });
+                dispatcher = _dispatcher;
+            }
+
+            if (dispatcher == null)
+            {
+                // nobody listens yet; the first listener starts the machine
+                return;
+            }
+
+            if (dispatcher.CheckAccess())
+            {
+                Run();
+            }
+            else
+            {
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Invoker(Run));
+            }
+        }
+
+        // Works through the pending events on the UI thread. An event handed over from inside a handler
+        // (or while a handler shows a modal dialog) waits until every listener has seen the current state.
+        private void Run()
+        {
+            lock (_lock)
+            {
+                if (_raising)
+                {
+                    return;
+                }
+                _raising = true;
+            }
+
+            try
+            {
+                while (true)
+                {
+                    FSMEventArgs args;
+                    FSMStateChangedEventHandler handler;
+                    lock (_lock)
+                    {
+                        if (_shutdown || _pending.Count == 0)
+                        {
+                            return;
+                        }
+                        args = _pending.Dequeue();
+                        handler = _stateChanged;
+                    }
+
+                    FSMState state = _currentState;
+                    FSMState next;
+                    if (!Next(state, args._event, out next))
+                    {
+                        Trace.TraceInformation("FSM.Run() - ignored event " + args._event + " in state " + state);
+                        continue;
+                    }
+
+                    Trace.TraceInformation("FSM.Run() - " + state + " --" + args._event + "--> " + next);
+                    _currentState = next;
+                    args._newState = next;
+                    if (handler != null)
+                    {
+                        handler(this, args);
+                    }
+                }
+            }
+            finally
+            {
+                lock (_lock)
+                {
+                    _raising = false;
+                }
+            }
+        }
+
+        // The transitions. Returns false for an event that does not apply in the state.
+        private static bool Next(FSMState state, FSMEvent fsmEvent, out FSMState next)
+        {
+            next = state;
+            switch (fsmEvent)
+            {
+            case FSMEvent.AnyOther:
+                // the start
+                return state == FSMState.Initial;
+
+            case FSMEvent.Refresh:
+                // not in the passing states, whose handlers start a dialog or an operation
+                return !IsPassing(state);
+
+            case FSMEvent.Discover:
+                if (state == FSMState.Initial)
+                {
+                    // the credentials dialog first if the user has none
+                    next = Config.Activated ? FSMState.Discover : FSMState.Activate;
+                    return true;
+                }
+                next = FSMState.Discover;
+                return state == FSMState.Activate || state == FSMState.GoingOnline || IsSettled(state);
+
+            case FSMEvent.ActiveDiscover:
+                next = FSMState.Discover;
+                return IsSettled(state);
+
+            // BAL status
+            case FSMEvent.WiFiOff:
+            case FSMEvent.NoWiFiAvailable:
+            case FSMEvent.WiFiAvailable:
+            case FSMEvent.Online:
+                next = StatusState(fsmEvent);
+                if (!IsSettled(state) && state != FSMState.GoingOnlineCanceling && state != FSMState.GoingOfflineCanceling)
+                {
+                    // Initial, Activate and the operations in progress: Discover or the operation's end decides
+                    return false;
+                }
+                if (next == FSMState.WiFiAvailable)
+                {
+                    // a new hotspot may be in range: WiFiAvailable again; the pages of a connection attempt stay
+                    return state != FSMState.JustChecking && state != FSMState.Bms
+                        && state != FSMState.Captcha && state != FSMState.GoOnlineFailed;
+                }
+                if (next == FSMState.Online)
+                {
+                    return state != FSMState.Online && state != FSMState.GoOfflineFailed;
+                }
+                return state != next;
+
+            // going online
+            case FSMEvent.GoOnline:
+                next = FSMState.GoOnlineStart;
+                return CanGoOnline(state);
+
+            case FSMEvent.AcceptTACRequired:
+                next = FSMState.JustChecking;
+                return state == FSMState.GoOnlineStart;
+
+            case FSMEvent.GoingOnline:
+                // from GoOnlineStart, or the BAL's auto-connect
+                next = FSMState.GoingOnline;
+                return state == FSMState.GoOnlineStart || CanGoOnline(state);
+
+            case FSMEvent.GoingOnlineProgress:
+                next = FSMState.GoingOnline;
+                return state == FSMState.GoingOnline;
+
+            case FSMEvent.CaptchaRequired:
+                next = FSMState.Captcha;
+                return state == FSMState.GoingOnline;
+
+            case FSMEvent.BMSResponseAvailable:
+                // from GoingOnline, or after the Discover that comes before the in-flight pricing page
+                next = FSMState.Bms;
+                return state == FSMState.GoingOnline || state == FSMState.Bms || state == FSMState.Discover
+                    || state == FSMState.WiFiOff || state == FSMState.NoWiFiAvailable
+                    || state == FSMState.WiFiAvailable || state == FSMState.Online;
+
+            case FSMEvent.GoOnlineFailed:
+                next = FSMState.GoOnlineFailed;
+                return state == FSMState.GoingOnline || state == FSMState.GoingOnlineCanceling;
+
+            case FSMEvent.GoingOnlineCanceling:
+                next = FSMState.GoingOnlineCanceling;
+                return state == FSMState.GoingOnline;
+
+            // going offline
+            case FSMEvent.GoOffline:
+                next = FSMState.GoOfflineStart;
+                return state == FSMState.Online || state == FSMState.GoOfflineFailed;
+
+            case FSMEvent.GoingOffline:
+                next = FSMState.GoingOffline;
+                return state == FSMState.GoOfflineStart;
+
+            case FSMEvent.GoOfflineFailed:
+                next = FSMState.GoOfflineFailed;
+                return state == FSMState.GoingOffline || state == FSMState.GoingOfflineCanceling;
+
+            case FSMEvent.GoingOfflineCanceling:
+                next = FSMState.GoingOfflineCanceling;
+                return state == FSMState.GoingOffline;
+
+            case FSMEvent.OperationSuccess:
+                switch (state)
+                {
+                case FSMState.GoingOnline:
+                case FSMState.GoingOnlineCanceling:
+                    next = FSMState.Online;
+                    return true;
+                case FSMState.GoingOffline:
+                case FSMState.GoingOfflineCanceling:
+                    next = FSMState.Discover;
+                    return true;
+                }
+                return false;
+            }
+
+            return false;
+        }
+
+        private static FSMState StatusState(FSMEvent fsmEvent)
+        {
+            switch (fsmEvent)
+            {
+            case FSMEvent.WiFiOff:
+                return FSMState.WiFiOff;
+            case FSMEvent.NoWiFiAvailable:
+                return FSMState.NoWiFiAvailable;
+            case FSMEvent.WiFiAvailable:
+                return FSMState.WiFiAvailable;
+            default:
+                return FSMState.Online;
+            }
+        }
+
+        // States whose handler moves on by itself.
+        private static bool IsPassing(FSMState state)
+        {
+            return state == FSMState.Initial || state == FSMState.Activate
+                || state == FSMState.GoOnlineStart || state == FSMState.GoOfflineStart;
+        }
+
+        // States that wait for the user or the BAL, with no operation in progress.
+        private static bool IsSettled(FSMState state)
+        {
+            switch (state)
+            {
+            case FSMState.Discover:
+            case FSMState.WiFiOff:
+            case FSMState.NoWiFiAvailable:
+            case FSMState.WiFiAvailable:
+            case FSMState.JustChecking:
+            case FSMState.Bms:
+            case FSMState.Captcha:
+            case FSMState.Online:
+            case FSMState.GoOnlineFailed:
+            case FSMState.GoOfflineFailed:
+                return true;
+            }
+            return false;
+        }
+
+        private static bool CanGoOnline(FSMState state)
+        {
+            switch (state)
+            {
+            case FSMState.Discover:
+            case FSMState.NoWiFiAvailable:
+            case FSMState.WiFiAvailable:
+            case FSMState.JustChecking:
+            case FSMState.Bms:
+            case FSMState.Captcha:
+            case FSMState.GoOnlineFailed:
+                return true;
+            }
+            return false;
+        }
+    }
+}
