@@ -80,7 +80,7 @@ public static class Bal
     private static string WorldStamp;           // path, time and size of the world file last read
     private static bool Initialized;
     private static int Generation;              // changed by Initialize/Uninitialize: ends the old poll thread
-    private static string Reported;             // the status last raised by StatusChanged
+    private static string Reported;             // the status the program knows: raised by StatusChanged or told by an answer
     private static NetworkTypes Connected;      // network logged in to; NONE: offline
     private static string ConnectedAp;
     private static bool VpnUp;
@@ -102,6 +102,8 @@ public static class Bal
             generation = ++Generation;
         }
         Background(() => {
+            if (vpnLost)
+                RaiseVpnStatus(Errors.SUCCESS, VpnStatusReason.POST_DISCONNECT);
             Report(false);
             while (true) {
                 Thread.Sleep(PollTime);
