@@ -383,7 +383,11 @@ namespace winboingo {
             GC.Collect(GC.MaxGeneration);
             GC.WaitForPendingFinalizers();
             GC.Collect(GC.MaxGeneration);
-            EmptyWorkingSet(Process.GetCurrentProcess().Handle);
+            try {
+                EmptyWorkingSet(Process.GetCurrentProcess().Handle);
+            } catch (DllNotFoundException) {
+                // no psapi outside Windows
+            }
         }
 
         /// <summary>
