@@ -326,6 +326,7 @@ namespace winboingo {
           } else {
             VPNState = VPN.LOST;
           }
+          UpdateLabels();
           if (mvs == MainViewState.MVS_VPN_CONNECTING || mvs == MainViewState.MVS_VPN_DISCONNECTING) {
             SetStateForNetworkStatus();
           }
