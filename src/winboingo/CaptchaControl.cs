@@ -132,7 +132,6 @@ namespace winboingo
             this.linkSwitch.TabIndex = 3;
             this.linkSwitch.TabStop = true;
             this.linkSwitch.Text = IsImage ? "CAPTCHA_IMAGE_SWITCH" : "CAPTCHA_TEXT_SWITCH";
-            this.linkSwitch.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             this.linkSwitch.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.SwitchCaptcha);
             // 
             // buttonCancel

@@ -53,13 +53,12 @@ namespace winboingo
             this.linkContact.Font = new System.Drawing.Font("Verdana", 9F);
             this.linkContact.ForeColor = System.Drawing.Color.FromArgb(102, 102, 102);
             this.linkContact.LinkColor = System.Drawing.Color.FromArgb(213, 43, 30);
-            this.linkContact.Location = new System.Drawing.Point(25, 270);
+            this.linkContact.Location = new System.Drawing.Point(40, 270);
             this.linkContact.Name = "linkContact";
-            this.linkContact.Size = new System.Drawing.Size(346, 40);
+            this.linkContact.Size = new System.Drawing.Size(313, 40);
             this.linkContact.TabIndex = 1;
             this.linkContact.TabStop = true;
             this.linkContact.Text = "WHOOPS_CONTACT";
-            this.linkContact.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             this.linkContact.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.ContactUs);
             // 
             // buttonRetry
