@@ -187,8 +187,8 @@ namespace CaldeRia
                 return state == FSMState.Initial;
 
             case FSMEvent.Refresh:
-                // not in the passing states, whose handlers start a dialog or an operation
-                return !IsPassing(state);
+                // not where the handler would start a dialog or an operation again, or cancel it again
+                return !IsPassing(state) && !IsCanceling(state);
 
             case FSMEvent.Discover:
                 if (state == FSMState.Initial)
@@ -197,35 +197,40 @@ namespace CaldeRia
                     next = Config.Activated ? FSMState.Discover : FSMState.Activate;
                     return true;
                 }
+                // after the dialog, a declined page or cancelled BMS/captcha, and the BAL's answer without a BMS server
                 next = FSMState.Discover;
-                return state == FSMState.Activate || state == FSMState.GoingOnline || IsSettled(state);
+                return state == FSMState.Activate || state == FSMState.GoingOnline
+                    || state == FSMState.GoingOnlineCanceling || IsSettled(state);
 
             case FSMEvent.ActiveDiscover:
+                // the user: home, retry
                 next = FSMState.Discover;
                 return IsSettled(state);
 
-            // BAL status
+            // BAL status, from any state but the passing ones (Discover or the handler's event decides there),
+            // unless the state already stands for it
             case FSMEvent.WiFiOff:
             case FSMEvent.NoWiFiAvailable:
             case FSMEvent.WiFiAvailable:
             case FSMEvent.Online:
                 next = StatusState(fsmEvent);
-                if (!IsSettled(state) && state != FSMState.GoingOnlineCanceling && state != FSMState.GoingOfflineCanceling)
+                if (IsPassing(state))
                 {
-                    // Initial, Activate and the operations in progress: Discover or the operation's end decides
                     return false;
                 }
-                if (next == FSMState.WiFiAvailable)
+                switch (next)
                 {
-                    // a new hotspot may be in range: WiFiAvailable again; the pages of a connection attempt stay
-                    return state != FSMState.JustChecking && state != FSMState.Bms
+                case FSMState.WiFiAvailable:
+                    // still offline with a hotspot in range: the pages of a connection attempt stay;
+                    // WiFiAvailable again (a hotspot may have come in range)
+                    return state != FSMState.GoingOnline && state != FSMState.JustChecking && state != FSMState.Bms
                         && state != FSMState.Captcha && state != FSMState.GoOnlineFailed;
+                case FSMState.Online:
+                    // still online
+                    return state != FSMState.Online && state != FSMState.GoingOffline && state != FSMState.GoOfflineFailed;
+                default:
+                    return state != next;
                 }
-                if (next == FSMState.Online)
-                {
-                    return state != FSMState.Online && state != FSMState.GoOfflineFailed;
-                }
-                return state != next;
 
             // going online
             case FSMEvent.GoOnline:
@@ -245,24 +250,25 @@ namespace CaldeRia
                 next = FSMState.GoingOnline;
                 return state == FSMState.GoingOnline;
 
-            case FSMEvent.CaptchaRequired:
-                next = FSMState.Captcha;
+            case FSMEvent.GoingOnlineCanceling:
+                next = FSMState.GoingOnlineCanceling;
                 return state == FSMState.GoingOnline;
 
+            // the answers of going online (also when they come after a cancel)
+            case FSMEvent.CaptchaRequired:
+                next = FSMState.Captcha;
+                return state == FSMState.GoingOnline || state == FSMState.GoingOnlineCanceling;
+
             case FSMEvent.BMSResponseAvailable:
-                // from GoingOnline, or after the Discover that comes before the in-flight pricing page
+                // also after the Discover that comes before the in-flight pricing page
                 next = FSMState.Bms;
-                return state == FSMState.GoingOnline || state == FSMState.Bms || state == FSMState.Discover
-                    || state == FSMState.WiFiOff || state == FSMState.NoWiFiAvailable
-                    || state == FSMState.WiFiAvailable || state == FSMState.Online;
+                return state == FSMState.GoingOnline || state == FSMState.GoingOnlineCanceling
+                    || state == FSMState.Discover || state == FSMState.WiFiOff || state == FSMState.NoWiFiAvailable
+                    || state == FSMState.WiFiAvailable || state == FSMState.Online || state == FSMState.Bms;
 
             case FSMEvent.GoOnlineFailed:
                 next = FSMState.GoOnlineFailed;
                 return state == FSMState.GoingOnline || state == FSMState.GoingOnlineCanceling;
-
-            case FSMEvent.GoingOnlineCanceling:
-                next = FSMState.GoingOnlineCanceling;
-                return state == FSMState.GoingOnline;
 
             // going offline
             case FSMEvent.GoOffline:
@@ -273,13 +279,13 @@ namespace CaldeRia
                 next = FSMState.GoingOffline;
                 return state == FSMState.GoOfflineStart;
 
-            case FSMEvent.GoOfflineFailed:
-                next = FSMState.GoOfflineFailed;
-                return state == FSMState.GoingOffline || state == FSMState.GoingOfflineCanceling;
-
             case FSMEvent.GoingOfflineCanceling:
                 next = FSMState.GoingOfflineCanceling;
                 return state == FSMState.GoingOffline;
+
+            case FSMEvent.GoOfflineFailed:
+                next = FSMState.GoOfflineFailed;
+                return state == FSMState.GoingOffline || state == FSMState.GoingOfflineCanceling;
 
             case FSMEvent.OperationSuccess:
                 switch (state)
@@ -290,6 +296,7 @@ namespace CaldeRia
                     return true;
                 case FSMState.GoingOffline:
                 case FSMState.GoingOfflineCanceling:
+                    // the page for what the BAL sees now
                     next = FSMState.Discover;
                     return true;
                 }
@@ -314,11 +321,17 @@ namespace CaldeRia
             }
         }
 
-        // States whose handler moves on by itself.
+        // States whose handler hands the next event itself.
         private static bool IsPassing(FSMState state)
         {
             return state == FSMState.Initial || state == FSMState.Activate
                 || state == FSMState.GoOnlineStart || state == FSMState.GoOfflineStart;
+        }
+
+        // Cancelling an operation: the operation's answer, or the BAL's status after it, ends them.
+        private static bool IsCanceling(FSMState state)
+        {
+            return state == FSMState.GoingOnlineCanceling || state == FSMState.GoingOfflineCanceling;
         }
 
         // States that wait for the user or the BAL, with no operation in progress.
