@@ -83,6 +83,14 @@ namespace CaldeRia
         {
             Trace.AutoFlush = true;
 
+            // the installer sets DataPath; without it, use the data folder shipped beside the program
+            string lmKeyName = "Software\\" + CaldeRia.Properties.Resources.RegName + "\\" + CaldeRia.Properties.Resources.UiBrand;
+            RegistryKey lmKey = Registry.LocalMachine.OpenSubKey(lmKeyName);
+            if (lmKey == null || lmKey.GetValue("DataPath") == null)
+            {
+                Registry.LocalMachine.CreateSubKey(lmKeyName).SetValue("DataPath", Path.Combine(Path.GetDirectoryName(typeof(App).Assembly.Location), "data") + Path.DirectorySeparatorChar);
+            }
+
             // Grab any remaining credentials if none are available and we've never done so before
             // If there are credential remnants waiting to be consumed, do that here.
             CheckActivation();
@@ -182,8 +190,8 @@ namespace CaldeRia
 
                     if (elems.Length == 2)
                     {
-                        Config.CUKey.SetValue("username", elems[0].Trim()); 
-                        Config.CUKey.SetValue("password", elems[1].Trim());
+                        Config.Username = elems[0].Trim();
+                        Config.Password = elems[1].Trim();
 
                         if ((Config.Username != "") && (Config.Password != ""))
                         {

@@ -399,6 +399,13 @@ namespace CaldeRia
                 state.Execute(e);
                 WiFiStatusChanged();
             }
+
+            if (wifiButton.IsChecked == true)
+            {
+                // the refresh asked for by the Wi-Fi button is done
+                wifiButton.IsChecked = false;
+                wifiButton.IsEnabled = true;
+            }
         }
 
         private void listButton_Click(object sender, RoutedEventArgs e)

@@ -147,14 +147,14 @@ namespace CaldeRia
             switch (e._newState)
             {
                 case FSMState.WiFiAvailable:
-                    if (!e._suppressPop)
+                    bool sp = e._suppressPop || !Config.Notify;
+                    if (!sp)
                     {
                         Bal.ReportUiReason(
                             Bal.AvailableNetwork == Bal.NetworkTypes.FREE ?
                             Constants.UIEventPopFreeAvailable : Constants.UIEventPopDraviniaAvailable);
                     }
 
-                    bool sp = e._suppressPop;
                     FSMState st = e._newState;
                     string tt = sense;
                     string at = CaldeRia.Properties.Resources.WiFiAvailableButtonLabel;
