@@ -125,7 +125,7 @@ namespace winboingo
             this.linkLabel1.LinkColor = System.Drawing.Color.FromArgb(213, 43, 30);
             this.linkLabel1.Location = new System.Drawing.Point(3, 53);
             this.linkLabel1.Name = "linkLabel1";
-            this.linkLabel1.Padding = new System.Windows.Forms.Padding(8,0,4,8);
+            this.linkLabel1.Margin = new System.Windows.Forms.Padding(11,3,7,11);
             this.linkLabel1.Size = new System.Drawing.Size(222, 22);
             this.linkLabel1.TabIndex = 8;
             this.linkLabel1.TabStop = true;
