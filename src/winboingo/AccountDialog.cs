@@ -398,7 +398,15 @@ namespace winboingo
 
 		private void UpdateSoftware(object sender, EventArgs e)
 		{
-			Program.SoftwareUpdater.UpdateSoftware();
+			// the check waits on the update server: keep the window responsive meanwhile
+			buttonUpdateSoftware.Enabled = false;
+			Program.Async(() => {
+				Program.SoftwareUpdater.UpdateSoftware();
+				Program.Invoke(() => {
+					if (!IsDisposed)
+						buttonUpdateSoftware.Enabled = true;
+				});
+			});
 		}
 
 		private void UpdateDirectory(object sender, EventArgs e)
