@@ -45,7 +45,14 @@ namespace winboingo
         public override Image BackgroundImage
         {
             get { return Pressed ? DepressedImage : MouseIn ? MouseOverImage : BaseImage; }
-            set { }
+            set { base.BackgroundImage = BackgroundImage; }
+        }
+
+        // Mono paints the image that the base control holds
+        protected override void OnBackgroundImageChanged(EventArgs e)
+        {
+            base.BackgroundImage = BackgroundImage;
+            base.OnBackgroundImageChanged(e);
         }
 
         protected override bool ShowFocusCues
