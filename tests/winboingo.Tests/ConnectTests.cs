@@ -67,9 +67,11 @@ namespace winboingo.Tests
             get { return Field<ConnectTabControl>(UiForm.Get(), "connectTabControl"); }
         }
 
+        // The screen is the one child of the connect tab shown.
         void Shows(Func<ConnectTabControl, Control> child)
         {
-            Assert.True(ProgramFixture.WaitFor(() => Fixture.OnUi(() => UiForm.Get() != null && child(Tab).Visible)), "the screen is not shown");
+            Assert.True(ProgramFixture.WaitFor(() => Fixture.OnUi(() => UiForm.Get() != null && child(Tab).Visible
+                && Tab.Controls.Cast<Control>().Count(c => c.Visible) == 1)), "the screen is not shown alone");
         }
 
         void Status(string status)
