@@ -2,6 +2,7 @@
 # Builds both programs and runs the tests under Mono and Xvfb; prints "N passed, N failed".
 set -u
 cd "$(dirname "$0")/.."
+export ALSA_CONFIG_PATH="$PWD/stubs/asound.conf"
 dotnet build Dravinia.slnx -nologo -v q || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 status=0
