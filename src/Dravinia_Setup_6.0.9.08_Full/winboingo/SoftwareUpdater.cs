@@ -17,9 +17,10 @@ namespace winboingo
 		private static readonly TimeSpan FAIL_RETRY_INTERVAL = new TimeSpan(0, 0, 5, 0);
 		private static readonly TimeSpan PROMPT_INTERVAL = Program.GetBoolSetting("PromptOften", false) ? new TimeSpan(0, 10, 0) : new TimeSpan(1, 0, 0, 0);
 
-		private static readonly string UPDATE_FILE_NAME = Program.DataPath + "update.exe";
-		private static readonly string CONTACT_FILE_NAME = Program.DataPath + "help.html";
-		private static readonly string PRICING_FILE_NAME = Program.DataPath + "pricing.html";
+		// read when used: the first start sets DataPath after this class is loaded
+		private static string UPDATE_FILE_NAME { get { return Program.DataPath + "update.exe"; } }
+		private static string CONTACT_FILE_NAME { get { return Program.DataPath + "help.html"; } }
+		private static string PRICING_FILE_NAME { get { return Program.DataPath + "pricing.html"; } }
 
 		private bool UpdateReady;
 		private readonly System.Threading.Timer NextCheck;
