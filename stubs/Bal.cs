@@ -369,6 +369,12 @@ public static class Bal
         return World.TryGetValue(key, out value) ? value : "";
     }
 
+    // A puzzle's address from the world, a file name relative to the world file or a URL; empty when unset.
+    private static string PuzzleUrl(string key)
+    {
+        return W(key) == "" ? "" : new Uri(new Uri(Path.GetFullPath(Environment.GetEnvironmentVariable("DRAVINIA_WORLD"))), W(key)).AbsoluteUri;
+    }
+
     private static string Ap {
         get { return W("ssid") + "|" + W("bssid"); }
     }
@@ -636,11 +642,11 @@ public static class Bal
         var h = Captcha;
         if (h == null)
             return;
-        string url = "http://" + Support.GatewayIpAddress + "/captcha?id=" + cookie;
+        string image = PuzzleUrl("captcha_image"), text = PuzzleUrl("captcha_text");
 #if WINBOINGO
-        h(url + "&type=image", url + "&type=text", cookie);
+        h(image, text, cookie);
 #else
-        h(url + "&type=image", url + "&type=image&refresh=1", url + "&type=text", url + "&type=text&refresh=1", cookie);
+        h(image, image, text, text, cookie);
 #endif
     }
 

@@ -17,6 +17,8 @@ namespace CaldeRia.Tests
 
         public FSMTests()
         {
+            // no account stored yet
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Dravinia\Wi-Finder", false);
             // what MainView's state classes hand on
             _fsm.FSMStateChanged += (s, e) =>
             {

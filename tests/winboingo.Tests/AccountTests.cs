@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows.Forms;
 using winboingo.Properties;
 using Xunit;
+using static winboingo.Tests.ProgramFixture;
 
 namespace winboingo.Tests
 {
@@ -23,29 +24,9 @@ namespace winboingo.Tests
             Fixture = fixture;
         }
 
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-        }
-
-        // Clicks without waiting: the click may open a modal dialog.
         static void Click(object target, string name)
         {
-            var control = Field<Control>(target, name);
-            Program.AsyncInvoke(() => {
-                typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
-            });
-        }
-
-        // Opens the tray menu and clicks one of its items, as a user does.
-        static void Tray(string name)
-        {
-            var menu = Field<ContextMenuStrip>(Program.MainForm, "notifyContextMenu");
-            var item = Field<ToolStripMenuItem>(Program.MainForm, name);
-            Program.AsyncInvoke(() => {
-                menu.Show(0, 0);
-                item.PerformClick();
-            });
+            ProgramFixture.Click(Field<Control>(target, name));
         }
 
         Form Shown(Func<Form, bool> match)

@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using winboingo.Properties;
 using Xunit;
+using static winboingo.Tests.ProgramFixture;
 
 namespace winboingo.Tests
 {
@@ -36,30 +37,9 @@ namespace winboingo.Tests
             public bool Saw(string s) { lock (Text) return Text.ToString().Contains(s); }
         }
 
-        static T Field<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-        }
-
-        // Clicks as a user does, without waiting (a click may open a modal dialog).
-        static void Click(Control control)
-        {
-            Program.AsyncInvoke(() => typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty }));
-        }
-
         static void ClickLink(LinkLabel label)
         {
             Program.AsyncInvoke(() => typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(label, new object[] { new LinkLabelLinkClickedEventArgs(label.Links[0]) }));
-        }
-
-        static void Tray(string item)
-        {
-            var menu = Field<ContextMenuStrip>(Program.MainForm, "notifyContextMenu");
-            var menuItem = Field<ToolStripMenuItem>(Program.MainForm, item);
-            Program.AsyncInvoke(() => {
-                menu.Show(0, 0);
-                menuItem.PerformClick();
-            });
         }
 
         static ConnectTabControl Tab

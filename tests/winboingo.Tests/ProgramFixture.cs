@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using Microsoft.Win32;
 using winboingo.Properties;
 using Xunit;
@@ -57,6 +58,28 @@ namespace winboingo.Tests
             T result = default(T);
             Program.Invoke(() => { result = func(); });
             return result;
+        }
+
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+        }
+
+        // Clicks as a user does, without waiting (a click may open a modal dialog).
+        public static void Click(Control control)
+        {
+            Program.AsyncInvoke(() => typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty }));
+        }
+
+        // Opens the tray menu and clicks one of its items, as a user does.
+        public static void Tray(string item)
+        {
+            var menu = Field<ContextMenuStrip>(Program.MainForm, "notifyContextMenu");
+            var menuItem = Field<ToolStripMenuItem>(Program.MainForm, item);
+            Program.AsyncInvoke(() => {
+                menu.Show(0, 0);
+                menuItem.PerformClick();
+            });
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds = 8000)

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using winboingo.Properties;
 using Xunit;
@@ -18,7 +17,7 @@ namespace winboingo.Tests
 
         string TrayItem(string name)
         {
-            var item = (ToolStripMenuItem)typeof(MainNotifyIcon).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Program.MainForm);
+            var item = ProgramFixture.Field<ToolStripMenuItem>(Program.MainForm, name);
             return Fixture.OnUi(() => item.Text);
         }
 
