@@ -107,7 +107,7 @@ namespace winboingo.Tests
             ChangeAccount(dialog, "other@example.com", "secret2");
             Assert.True(Program.Activated);
             Assert.Equal("other@example.com", Program.Username);
-            Assert.Equal("other@example.com", Text(dialog, "username"));
+            Assert.True(ProgramFixture.WaitFor(() => Text(dialog, "username") == "other@example.com"));
             Assert.True(ProgramFixture.WaitFor(() => !SignupShown()));
             Assert.True(TrayItemEnabled("helpToolStripMenuItem"));
             ChangeAccount(dialog, "user@example.com", "secret");
@@ -120,7 +120,7 @@ namespace winboingo.Tests
             var dialog = OpenAccount();
             ChangeAccount(dialog, "user@example.com", "");
             Assert.False(Program.Activated);
-            Assert.Equal("", Text(dialog, "username"));
+            Assert.True(ProgramFixture.WaitFor(() => Text(dialog, "username") == ""));
             Assert.True(ProgramFixture.WaitFor(SignupShown));
             Assert.False(TrayItemEnabled("helpToolStripMenuItem"));
             ChangeAccount(dialog, "user@example.com", "secret");
