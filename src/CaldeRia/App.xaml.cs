@@ -60,7 +60,7 @@ namespace CaldeRia
         public bool SignalExternalCommandLineArgs(IList<string> args)
         {
             // bring the window to the foreground and show it
-            Utils.SetMainWindowState(visible: true);
+            Utils.SetMainWindowState(show: true);
 
             return true;
         }
@@ -124,7 +124,7 @@ namespace CaldeRia
                         MainWindow.Show();
 
                         // Display based on the startup arguments
-                        Utils.SetMainWindowState(visible: _startupArgs.Length >= 1 && _startupArgs[0] == "Show");
+                        Utils.SetMainWindowState(show: _startupArgs.Length >= 1 && _startupArgs[0] == "Show");
 
                         // set the completion event
                         _initializedGate.Set();

@@ -169,13 +169,13 @@ namespace CaldeRia
         /// <summary>
         /// Sets the application visibility and state
         /// </summary>
-        /// <param name="visible">true to show and activate the window, false to minimize it</param>
-        public static void SetMainWindowState(bool visible)
+        /// <param name="show">true to show and activate the window, false to minimize it</param>
+        public static void SetMainWindowState(bool show)
         {
-            MainView.Current.WindowState = visible ? WindowState.Normal : WindowState.Minimized;
-            MainView.Current.ShowInTaskbar = visible;
-            MainView.Current.ShowActivated = visible;
-            if (visible)
+            MainView.Current.WindowState = show ? WindowState.Normal : WindowState.Minimized;
+            MainView.Current.ShowInTaskbar = show;
+            MainView.Current.ShowActivated = show;
+            if (show)
                 MainView.Current.Activate();
         }
 
