@@ -354,20 +354,10 @@ namespace CaldeRia
             return false;
         }
 
+        // Settled with the radio on and offline.
         private static bool CanGoOnline(FSMState state)
         {
-            switch (state)
-            {
-            case FSMState.Discover:
-            case FSMState.NoWiFiAvailable:
-            case FSMState.WiFiAvailable:
-            case FSMState.JustChecking:
-            case FSMState.Bms:
-            case FSMState.Captcha:
-            case FSMState.GoOnlineFailed:
-                return true;
-            }
-            return false;
+            return IsSettled(state) && state != FSMState.WiFiOff && state != FSMState.Online && state != FSMState.GoOfflineFailed;
         }
     }
 }
