@@ -7,6 +7,10 @@ export ALSA_CONFIG_PATH="$PWD/stubs/asound.conf"
 export MONO_GC_PARAMS=nursery-size=64m
 dotnet build Dravinia.slnx -nologo -v q || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+# the tests get a home (Mono's HKCU and key store), a machine registry and a temp folder of their own, removed afterwards
+sandbox=$(mktemp -d)
+trap 'rm -rf "$sandbox"' EXIT
+export HOME="$sandbox" MONO_REGISTRY_PATH="$sandbox/registry" TMPDIR="$sandbox"
 status=0
 passed=0
 failed=0
