@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Media;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -267,6 +268,14 @@ namespace CaldeRia
                     // The HS2 BAL becomes scheduled on a number of different triggers so we
                     // have to ignore obsolete calls to this (caused by Your Location moves)
                     Trace.TraceInformation("ignoring obsolete postBMS");
+                }
+                else
+                {
+                    lock (_messageWebHostLock)
+                    {
+                        messageBrowser.DocumentText = isHTML ? content : String.Format(Resource.PostAuthTextHtmlFormat, WebUtility.HtmlEncode(content));
+                        messageWebHost.Visibility = Visibility.Visible;
+                    }
                 }
             });
 

@@ -58,6 +58,21 @@ namespace CaldeRia
             this.DownloadImagePuzzle( this.ImageUrl );
         }
 
+        private void SwitchToTextHyperlink_Click(Object sender, RoutedEventArgs e)
+        {
+            imageCaptcha.Visibility = Visibility.Collapsed;
+            textCaptcha.Visibility = Visibility.Visible;
+
+            // Now re-check old errors and show or hide error text as needed.
+            errorText.Visibility = (_textError) ? Visibility.Visible : Visibility.Hidden;
+
+            textPuzzle.Visibility = Visibility.Hidden;
+            textDownLoadSpinner.Visibility = Visibility.Visible;
+            textDownLoadSpinner.StartAnimation();
+
+            this.DownloadTextPuzzle( this.TextUrl );
+        }
+
         private void DisplayNewPuzzleHyperlink_Click(Object sender, RoutedEventArgs e)
         {
             imageCaptcha.Visibility = Visibility.Visible;
