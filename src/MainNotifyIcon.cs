@@ -506,7 +506,10 @@ namespace winboingo {
             }
             BalloonMessage.Text = String.Format(winboingo.Properties.Resources.BUBBLE_PROGRESS, Program.MainView.ProgressValue, Program.MainView.ProgressMax);
             BalloonMessage.Visible = Spinner.Visible && Program.MainView.ProgressMax > 0;
+            // each resource read is a new icon: free the one it replaces
+            Icon previousIcon = notifyIcon.Icon;
             notifyIcon.Icon = Program.MainView.VPNState == MainView.VPN.CONNECTED ? winboingo.Properties.Resources.vpn : winboingo.Properties.Resources.Dravinia;
+            previousIcon.Dispose();
         }
 
         private void MainViewVPNAction(object sender, EventArgs e)

@@ -85,10 +85,22 @@ namespace CaldeRia
 
             // the installer sets DataPath; without it, use the data folder shipped beside the program
             string lmKeyName = "Software\\" + CaldeRia.Properties.Resources.RegName + "\\" + CaldeRia.Properties.Resources.UiBrand;
-            RegistryKey lmKey = Registry.LocalMachine.OpenSubKey(lmKeyName);
-            if (lmKey == null || lmKey.GetValue("DataPath") == null)
+            using (RegistryKey lmKey = Registry.LocalMachine.OpenSubKey(lmKeyName))
             {
-                Registry.LocalMachine.CreateSubKey(lmKeyName).SetValue("DataPath", Path.Combine(Path.GetDirectoryName(typeof(App).Assembly.Location), "data") + Path.DirectorySeparatorChar);
+                if (lmKey == null || lmKey.GetValue("DataPath") == null)
+                {
+                    try
+                    {
+                        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(lmKeyName))
+                        {
+                            key.SetValue("DataPath", Path.Combine(Path.GetDirectoryName(typeof(App).Assembly.Location), "data") + Path.DirectorySeparatorChar);
+                        }
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                        // not an administrator: DataPath stays the default
+                    }
+                }
             }
 
             // Grab any remaining credentials if none are available and we've never done so before

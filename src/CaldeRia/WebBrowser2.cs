@@ -111,7 +111,11 @@ namespace CaldeRia
                 // could be an error: try falling back to a worse state
                 Trace.TraceInformation("completed to error");
                 if (_loadedSomething)
+                {
+                    // once: if it fails again, fall back
+                    _loadedSomething = false;
                     _lastOp();
+                }
                 else
                     NavigateToFallback(e.Url.ToString());
             }

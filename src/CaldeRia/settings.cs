@@ -15,7 +15,7 @@ namespace CaldeRia
                 string r = ".\\";
                 try
                 {
-                    r = (string)LMKey.GetValue("DataPath");
+                    r = (string)LMKey.GetValue("DataPath", r);
                 }
                 catch {
                     Trace.TraceError("Can't read data path, returning default!");
@@ -71,9 +71,13 @@ namespace CaldeRia
             set { CUKey.SetValue("CaptchaJustAnswered", value ? 1 : 0); }
         }
 
+        // each key is opened once and stays open while the program runs
+        private static RegistryKey _cuKey;
+        private static RegistryKey _lmKey;
+
         public static RegistryKey CUKey
         {
-            get { return Registry.CurrentUser.CreateSubKey("Software\\" + Resources.RegName + "\\" + Resources.UiBrand); }
+            get { return _cuKey ?? (_cuKey = Registry.CurrentUser.CreateSubKey("Software\\" + Resources.RegName + "\\" + Resources.UiBrand)); }
         }
 
         public static bool KillFree
@@ -143,7 +147,7 @@ namespace CaldeRia
 
         private static RegistryKey LMKey
         {
-            get { return Registry.LocalMachine.OpenSubKey("Software\\" + Resources.RegName + "\\" + Resources.UiBrand); }
+            get { return _lmKey ?? (_lmKey = Registry.LocalMachine.OpenSubKey("Software\\" + Resources.RegName + "\\" + Resources.UiBrand)); }
         }
 
 

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Cache;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
@@ -78,13 +79,22 @@ namespace CaldeRia
         /// </summary>
         public SoftwareUpdater()
         {
-            TryLockOperation(Validate);
+            try
+            {
+                TryLockOperation(Validate);
+            }
+            catch
+            {
+                // an update file that isn't valid is deleted; the next check downloads it again
+            }
 
             TimeSpan timetilnext = CHECK_INTERVAL - (DateTime.Now - LastCheckDate);
             NextCheck = new Timer(TimerUpdateSoftware,
                                   null,
-                                  timetilnext > TimeSpan.Zero ? timetilnext : TimeSpan.Zero,
-                                  CHECK_INTERVAL);
+                                  Timeout.Infinite,
+                                  Timeout.Infinite);
+            // started once NextCheck is set: a failed check reschedules through it
+            NextCheck.Change(timetilnext > TimeSpan.Zero ? timetilnext : TimeSpan.Zero, CHECK_INTERVAL);
         }
 
         #endregion
@@ -186,7 +196,14 @@ namespace CaldeRia
                 {
                     client.DownloadFile(new Uri(Config.PricingUrl), PRICING_FILE_NAME + ".tmp");
                 }
-                System.IO.File.Replace(PRICING_FILE_NAME + ".tmp", PRICING_FILE_NAME, PRICING_FILE_NAME + ".bak");
+                if (File.Exists(PRICING_FILE_NAME))
+                {
+                    System.IO.File.Replace(PRICING_FILE_NAME + ".tmp", PRICING_FILE_NAME, PRICING_FILE_NAME + ".bak");
+                }
+                else
+                {
+                    File.Move(PRICING_FILE_NAME + ".tmp", PRICING_FILE_NAME);
+                }
             }
             catch
             {
@@ -301,6 +318,13 @@ namespace CaldeRia
             try
             {
                 var certToValidate = new X509Certificate2(X509Certificate.CreateFromSignedFile(UPDATE_FILE_NAME));
+
+                // The signature must match the file's content, and the publisher must be this program's.
+                if (!WinTrust.Verify(UPDATE_FILE_NAME)
+                    || certToValidate.Subject != X509Certificate.CreateFromSignedFile(typeof(App).Assembly.Location).Subject)
+                {
+                    throw new CryptographicException("update is not signed by this program's publisher");
+                }
 
                 var chain = new X509Chain
                                     {ChainPolicy =

@@ -429,7 +429,8 @@ namespace winboingo
 
 		private void ShowDebugMenu(object sender, EventArgs e)
 		{
-			new DebugMenu().ShowDialog(this);
+			using (var debugMenu = new DebugMenu())
+				debugMenu.ShowDialog(this);
 		}
 	}
 }

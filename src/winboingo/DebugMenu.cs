@@ -427,7 +427,9 @@ namespace winboingo
 		
 		void OpenLog(object sender, EventArgs e)
 		{
-			Process.Start(Path.Combine(Program.DataPath, "boingolog.txt"));
+			// no log after Erase, or before the first line is logged
+			if (File.Exists(Path.Combine(Program.DataPath, "boingolog.txt")))
+				Process.Start(Path.Combine(Program.DataPath, "boingolog.txt"));
 		}
 	}
 }

@@ -76,10 +76,10 @@ namespace winboingo
 		
 		internal static void Pop(String page)
 		{
-			var help = new EulaForm {
+			using (var help = new EulaForm {
 				Page = page
-			};
-			help.ShowDialog();
+			})
+				help.ShowDialog();
 		}
 
 		private String Page
@@ -190,6 +190,8 @@ namespace winboingo
 					// could be an error: try falling back to a worse state
 					System.Diagnostics.Trace.TraceInformation("completed to error");
 					if (LoadedSomething) {
+						// once: if it fails again, fall back
+						LoadedSomething = false;
 						LastOp();
 					} else {
 						NavigateGet(FallbackUrl);

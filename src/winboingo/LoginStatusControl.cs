@@ -31,7 +31,7 @@ namespace winboingo {
                 this.webBrowserConnectMessage.ForceHtml = String.Format(Resources.BMS_HTML_WRAPPER, Program.MainView.MessageLabel);
             } else {
                 string text = Program.MainView.CycleMessage ?? Program.MainView.MessageLabel;
-                if (this.Spinner.Visible && Program.MainView.ProgressMax > 0) {
+                if (Program.MainView.Spinner && Program.MainView.ProgressMax > 0) {
                     text += "\n\n" + String.Format(Resources.BUBBLE_PROGRESS, Program.MainView.ProgressValue, Program.MainView.ProgressMax);
                 }
                 labelConnectMessage.Text = text;

@@ -10,6 +10,10 @@ namespace winboingo
     {
         private readonly Color SearchBoxPrompt = Color.FromArgb(153, 153, 153);
         private readonly Color SearchBoxRegular = Color.Black;
+        // one image each for all the rows: a row's image is not freed when the rows are cleared
+        private readonly Bitmap FreeBall = Properties.Resources.free_ball;
+        private readonly Bitmap DraviniaBall = Properties.Resources.dravinia_ball;
+        private readonly Bitmap NoBall = new Bitmap(1, 1);
 
         private bool SearchBoxPromptModeValue;
         private bool ShowListValue;
@@ -69,6 +73,7 @@ namespace winboingo
             }
             set
             {
+                Font previousFont = searchTextBox.Font;
                 if (value)
                 {
                     searchTextBox.Text = Properties.Resources.MAP_SEARCH_BOX_BACKGROUND;
@@ -81,6 +86,7 @@ namespace winboingo
                     searchTextBox.ForeColor = SearchBoxRegular;
                     searchTextBox.Font = new Font(searchTextBox.Font, FontStyle.Regular);
                 }
+                previousFont.Dispose();
                 SearchBoxPromptModeValue = value;
             }
         }
@@ -136,8 +142,8 @@ namespace winboingo
                             if (ListDataView.Rows.Count >= 200) break;
                             if ((item.Location.Distance(mapControl.MapFocus) * 3958.76 * 2) > 100) continue;
 
-                            var row1 = new DataGridViewRow { Height = 15, MinimumHeight = 15 };
-                            row1.CreateCells(ListDataView, item.Free ? Properties.Resources.free_ball : Properties.Resources.dravinia_ball,
+                            var row1 = new DataGridViewRow { Height = 15, MinimumHeight = 15, Tag = item };
+                            row1.CreateCells(ListDataView, item.Free ? FreeBall : DraviniaBall,
                                 item.Name, string.Format("{0:F1} mi", (item.Distance * 3958.76 * 2)));
 
                             row1.Cells[0].Style.Alignment = DataGridViewContentAlignment.BottomCenter;
@@ -145,8 +151,8 @@ namespace winboingo
                             row1.Cells[2].Style.Padding = new Padding(0, 0, 10, 0);
                             ListDataView.Rows.Add(row1);
 
-                            var row2 = new DataGridViewRow { Height = 15, MinimumHeight = 15 };
-                            row2.CreateCells(ListDataView, new Bitmap(1, 1), item.Address.Replace("\n", ", "));
+                            var row2 = new DataGridViewRow { Height = 15, MinimumHeight = 15, Tag = item };
+                            row2.CreateCells(ListDataView, NoBall, item.Address.Replace("\n", ", "));
                             ListDataView.Rows.Add(row2);
                         }
                     }
@@ -196,7 +202,8 @@ namespace winboingo
         {
             if (e.RowIndex != -1)
             {
-                mapControl.HotspotBubble = mapControl.OverlayItems[e.RowIndex / 2];
+                // the row's own item: items too far away have no rows
+                mapControl.HotspotBubble = (MapControl.OverlayItem)ListDataView.Rows[e.RowIndex].Tag;
                 ShowList = false;
             }
         }

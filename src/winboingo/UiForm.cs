@@ -226,8 +226,8 @@ namespace winboingo {
                     t.Tick += (s, e) => {
                         frame++;
                         if (frame == 5) {
-                            t.Enabled = false;
-                            dummyForm.Visible = false;
+                            t.Dispose();
+                            dummyForm.Dispose();
                             form.Visible = true;
                             form.BringToFront();
                         } else {
@@ -562,15 +562,16 @@ namespace winboingo {
             Program.Invoke(() => {
                 ShowForm(false, (ff) => { });
 
-                AccountDialog accountSettingsDialog = new AccountDialog();
-                if (moreInfo)
-                    accountSettingsDialog.ContactUs();
-                
-                UiForm form = Get();
-                if (form == null)
-                    return;
+                using (AccountDialog accountSettingsDialog = new AccountDialog()) {
+                    if (moreInfo)
+                        accountSettingsDialog.ContactUs();
 
-                accountSettingsDialog.ShowDialog(form);
+                    UiForm form = Get();
+                    if (form == null)
+                        return;
+
+                    accountSettingsDialog.ShowDialog(form);
+                }
             });
         }
 

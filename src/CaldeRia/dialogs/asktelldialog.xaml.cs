@@ -15,6 +15,7 @@ namespace CaldeRia
             dTimer.Tick += new EventHandler(DispatcherTimer_Tick);
             dTimer.Interval = new TimeSpan(0, 0, 0, timeout);
             dTimer.Start();
+            Closed += (sender, e) => dTimer.Stop();
         }
 
         private void Cancel_Button_Click(object sender, RoutedEventArgs e)

@@ -46,8 +46,14 @@ namespace winboingo
 			Trace.AutoFlush = true;
 
 			// the installer sets DataPath; without it, use the data folder shipped beside the program
-			if (LMKey == null || LMKey.GetValue("DataPath") == null)
-				Registry.LocalMachine.CreateSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND).SetValue("DataPath", Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "data") + Path.DirectorySeparatorChar);
+			if (LMKey == null || LMKey.GetValue("DataPath") == null) {
+				try {
+					using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND))
+						key.SetValue("DataPath", Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location), "data") + Path.DirectorySeparatorChar);
+				} catch (UnauthorizedAccessException) {
+					// not an administrator: DataPath stays the default
+				}
+			}
 
 			if (!Activated)
 			{
@@ -122,7 +128,7 @@ namespace winboingo
 		public static string DataPath {
 			get {
 				try {
-					return (string)LMKey.GetValue("DataPath");
+					return (string)LMKey.GetValue("DataPath", @".\");
 				} catch {
 					Trace.TraceError("Can't read data path!");
 					return @".\";
@@ -164,9 +170,12 @@ namespace winboingo
 			set { SetEncoded("password", value); }
 		}
 
-		static RegistryKey LMKey { get { return Registry.LocalMachine.OpenSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND); } }
+		// each key is opened once and stays open while the program runs
+		static RegistryKey LocalMachineKey, CurrentUserKey;
 
-		public static RegistryKey CUKey { get { return Registry.CurrentUser.CreateSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND); } }
+		static RegistryKey LMKey { get { return LocalMachineKey ?? (LocalMachineKey = Registry.LocalMachine.OpenSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND)); } }
+
+		public static RegistryKey CUKey { get { return CurrentUserKey ?? (CurrentUserKey = Registry.CurrentUser.CreateSubKey(@"Software\" + Resources.REG_NAME + @"\" + Resources.UI_BRAND)); } }
 
 		public static bool GetBoolSetting(string name, bool def)
 		{
@@ -332,7 +341,8 @@ namespace winboingo
 				psi = new ProcessStartInfo {FileName = url, UseShellExecute = true};
 
 			try {
-				new Process { StartInfo = psi }.Start();
+				using (var process = new Process { StartInfo = psi })
+					process.Start();
 			} catch (Exception e) {
 				Trace.TraceInformation("Failure spawning browser: {0} ", e);
 			}
@@ -346,8 +356,11 @@ namespace winboingo
 		static string GetDefaultBrowserPath()
 		{
 			try {
-				string defhandler = (string)Registry.CurrentUser.OpenSubKey(@"Software\Clients\StartMenuInternet", false).GetValue(null, null);
-				return (string)Registry.LocalMachine.OpenSubKey(@"Software\Clients\StartMenuInternet\" + defhandler + @"\shell\open\command").GetValue(null, null);
+				using (RegistryKey clients = Registry.CurrentUser.OpenSubKey(@"Software\Clients\StartMenuInternet", false)) {
+					string defhandler = (string)clients.GetValue(null, null);
+					using (RegistryKey command = Registry.LocalMachine.OpenSubKey(@"Software\Clients\StartMenuInternet\" + defhandler + @"\shell\open\command"))
+						return (string)command.GetValue(null, null);
+				}
 			} catch {
 				return "iexplore.exe";
 			}

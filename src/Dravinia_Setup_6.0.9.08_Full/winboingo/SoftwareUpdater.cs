@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Cache;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using System.Xml;
@@ -52,11 +54,16 @@ namespace winboingo
 				{
 					wc.DownloadFile(new Uri(Program.PricingUrl), PRICING_FILE_NAME + ".tmp");
 				}
-				File.Replace(PRICING_FILE_NAME + ".tmp", PRICING_FILE_NAME, PRICING_FILE_NAME + ".bak");
+				if (File.Exists(PRICING_FILE_NAME))
+					File.Replace(PRICING_FILE_NAME + ".tmp", PRICING_FILE_NAME, PRICING_FILE_NAME + ".bak");
+				else
+					File.Move(PRICING_FILE_NAME + ".tmp", PRICING_FILE_NAME);
 			} catch (Exception) {
 			}
 		}
 
+		// one check at a time: the timer's and the user's would download the same file
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private bool CheckExe()
 		{
 			try {
@@ -162,7 +169,9 @@ namespace winboingo
 			{
 				CheckHtml();
 				CheckExe();
-			}, null, (untilNextCheck > TimeSpan.Zero) ? untilNextCheck : TimeSpan.Zero, CHECK_INTERVAL);
+			}, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+			// started once NextCheck is set: a failed check reschedules through it
+			NextCheck.Change((untilNextCheck > TimeSpan.Zero) ? untilNextCheck : TimeSpan.Zero, CHECK_INTERVAL);
 		}
 
 		private void Validate()
@@ -172,6 +181,9 @@ namespace winboingo
 			if (!File.Exists(UPDATE_FILE_NAME)) return;
 			try {
 				var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(UPDATE_FILE_NAME));
+				// the signature must match the file's content, and the publisher must be this program's
+				if (!WinTrust.Verify(UPDATE_FILE_NAME) || cert.Subject != X509Certificate.CreateFromSignedFile(typeof(Program).Assembly.Location).Subject)
+					throw new CryptographicException("update is not signed by this program's publisher");
 				X509Chain chain = new X509Chain {
 					ChainPolicy = {
 						RevocationMode = X509RevocationMode.Offline,
@@ -196,6 +208,8 @@ namespace winboingo
 							Program.AsyncInvoke(SoftwareUpdaterPrompt);
 						}
 					}
+				} else {
+					throw new CryptographicException("update certificate is not trusted");
 				}
 			} catch (Exception ex) {
 				Trace.TraceInformation("No update ready: {0}", ex);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 using System.Xml;
 using System.Threading;
@@ -566,6 +567,10 @@ namespace winboingo
 		protected override void Dispose(bool disposing)
 		{
 			base.Dispose(disposing);
+			if(disposing)
+			{
+				AnimationTimer.Dispose();
+			}
 
 			Program.Async(() =>
 			{
@@ -665,8 +670,8 @@ namespace winboingo
 					LastPinRadius = 5e-323;
 
 					string url = Program.ClosestHotspotUrl;
-					url += "&lat=" + mp.Latitude;
-					url += "&lon=" + mp.Longitude;
+					url += "&lat=" + mp.Latitude.ToString(CultureInfo.InvariantCulture);
+					url += "&lon=" + mp.Longitude.ToString(CultureInfo.InvariantCulture);
 					url += "&dec=1";
 					url += "&SCC=" + Bal.Support.SCCCode;
 					url += "&brand=" + Bal.Support.Brand;
@@ -679,7 +684,7 @@ namespace winboingo
 
 					Trace.TraceInformation("Loading Map Pins with url: {0}", url);
 
-					System.Net.HttpWebResponse webresponse = (System.Net.HttpWebResponse)webrequest.GetResponse();
+					using(System.Net.HttpWebResponse webresponse = (System.Net.HttpWebResponse)webrequest.GetResponse())
 					if(webresponse.StatusCode == System.Net.HttpStatusCode.OK)
 					{
 						XmlDocument xd = new XmlDocument();
@@ -691,8 +696,8 @@ namespace winboingo
 							if(xn.Name != "location")
 								break;
 
-							double lat = Double.Parse(xn.Attributes["lat"].Value);
-							double lon = Double.Parse(xn.Attributes["lon"].Value);
+							double lat = Double.Parse(xn.Attributes["lat"].Value, CultureInfo.InvariantCulture);
+							double lon = Double.Parse(xn.Attributes["lon"].Value, CultureInfo.InvariantCulture);
 							maxdist = Math.Max(maxdist, mp.Distance(lat, lon));
 
 							OverlayItem oi = new OverlayItem(lat, lon);
@@ -793,18 +798,21 @@ namespace winboingo
 			double idealzoom = Zoom.pCurrent - 1;
 
 			//Find a tile!
-			StartTilePaint((prefix, dest, src) =>
+			lock(Tiles)
 			{
-				if(!Tiles.ContainsKey(prefix))
+				StartTilePaint((prefix, dest, src) =>
 				{
-					double score = (dest.Width*dest.Height+src.Width*src.Height) / 1000000 + 1 - Math.Abs(idealzoom - prefix.Length);
-					if(score > besttilescore)
+					if(!Tiles.ContainsKey(prefix))
 					{
-						besttile = prefix;
-						besttilescore = score;
+						double score = (dest.Width*dest.Height+src.Width*src.Height) / 1000000 + 1 - Math.Abs(idealzoom - prefix.Length);
+						if(score > besttilescore)
+						{
+							besttile = prefix;
+							besttilescore = score;
+						}
 					}
-				}
-			});
+				});
+			}
 
 			if(besttile == null)
 				return false;
@@ -955,7 +963,8 @@ namespace winboingo
 			//  can make the code easier to read than to define a whole class for them...
 			double distance = 0;
 			DrawItem closest = null;
-			Point hotspot = new Point(e.Location.X + winboingo.Properties.Resources.free_location.Width / 2, e.Location.Y + winboingo.Properties.Resources.free_location.Height);
+			// pins are drawn above their point: a click on a pin's middle is half a pin above it
+			Point hotspot = new Point(e.Location.X, e.Location.Y + winboingo.Properties.Resources.free_location.Height / 2);
 			Bubble = null;
 			DrawnOverlays.ForEach(o =>
 				{
@@ -1044,7 +1053,10 @@ namespace winboingo
 			args.Graphics.CompositingQuality = Drawing2D.CompositingQuality.HighSpeed;
 			MapRect window = MapRectFromCenter(Size);
 
-			args.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(102, 102, 102)), args.ClipRectangle);
+			using(SolidBrush background = new SolidBrush(Color.FromArgb(102, 102, 102)))
+			{
+				args.Graphics.FillRectangle(background, args.ClipRectangle);
+			}
 
 			//Paint whatever tiles are available
 			bool foundeverytile = true;
@@ -1113,21 +1125,32 @@ namespace winboingo
 					Bubble.Point = Bubble.Item.Location.ScreenPoint(window, Size);
 					Bubble.PaintBubble(args.Graphics);
 				}
+
+				// each resource read is a new bitmap
+				locationImage.Dispose();
+				locationImageGold.Dispose();
+				imageAttributes.Dispose();
 			}
 
-			args.Graphics.DrawImageUnscaled(
-				winboingo.Properties.Resources.slider_top,
-				SliderTop);
-			args.Graphics.DrawImageUnscaled(
-				winboingo.Properties.Resources.slider_middle,
-				SliderMiddle);
-			args.Graphics.DrawImageUnscaled(
-				winboingo.Properties.Resources.slider_bottom,
-				SliderBottom);
+			using(Bitmap sliderTop = winboingo.Properties.Resources.slider_top,
+				sliderMiddle = winboingo.Properties.Resources.slider_middle,
+				sliderBottom = winboingo.Properties.Resources.slider_bottom,
+				sliderIndicator = winboingo.Properties.Resources.slider_indicator)
+			{
+				args.Graphics.DrawImageUnscaled(
+					sliderTop,
+					SliderTop);
+				args.Graphics.DrawImageUnscaled(
+					sliderMiddle,
+					SliderMiddle);
+				args.Graphics.DrawImageUnscaled(
+					sliderBottom,
+					SliderBottom);
 
-			args.Graphics.DrawImageUnscaled(
-				winboingo.Properties.Resources.slider_indicator,
-				new Point(SliderMiddle.Left + 3, SliderFromZoom()));
+				args.Graphics.DrawImageUnscaled(
+					sliderIndicator,
+					new Point(SliderMiddle.Left + 3, SliderFromZoom()));
+			}
 		}
 		private bool PaintSingleTile(string prefix, RectangleF dest, RectangleF src, Graphics g)
 		{
@@ -1171,6 +1194,7 @@ namespace winboingo
                                       new PointF(dest.Right, dest.Top), 
                                       new PointF(dest.Left, dest.Bottom)};
 			g.DrawImage(tile, destPara, src, GraphicsUnit.Pixel, imageAttributes);
+			imageAttributes.Dispose();
 			return true;
 		}
 
@@ -1559,8 +1583,8 @@ namespace winboingo
 					string url = Program.MapSearchUrl;
 					MapPoint mp = new MapPoint { X = MapCenterX.pEnd, Y = MapCenterY.pEnd };
 					url += "&reg=" + Bal.Support.RegistrationNo;
-					url += "&latitude=" + mp.Latitude;
-					url += "&longitude=" + mp.Longitude;
+					url += "&latitude=" + mp.Latitude.ToString(CultureInfo.InvariantCulture);
+					url += "&longitude=" + mp.Longitude.ToString(CultureInfo.InvariantCulture);
 					url += "&search=" + System.Uri.EscapeDataString(searchQuery);
 
 					Trace.TraceInformation("Map search, URL: {0}", url);
@@ -1576,8 +1600,8 @@ namespace winboingo
 								System.IO.StreamReader sr = new System.IO.StreamReader(strm);
 								string data = sr.ReadToEnd();
 
-								double Lat = double.Parse(System.Text.RegularExpressions.Regex.Match(data, "\"latitude\": ([0-9.-]*)").Groups[1].Value);
-								double Lon = double.Parse(System.Text.RegularExpressions.Regex.Match(data, "\"longitude\": ([0-9.-]*)").Groups[1].Value);
+								double Lat = double.Parse(System.Text.RegularExpressions.Regex.Match(data, "\"latitude\": ([0-9.-]*)").Groups[1].Value, CultureInfo.InvariantCulture);
+								double Lon = double.Parse(System.Text.RegularExpressions.Regex.Match(data, "\"longitude\": ([0-9.-]*)").Groups[1].Value, CultureInfo.InvariantCulture);
 
 								MapPoint mp1 = MapPoint.FromGeo(Lat, Lon);
 								Trace.TraceInformation("Map Search Success: ({0},{1})", mp1.Latitude, mp1.Longitude);

@@ -246,10 +246,12 @@ namespace winboingo {
         Trace.TraceInformation("PostAuthCallback with" + (isHTML ? "formattedcontent" : "text"));
         Program.Invoke(UpdateLabels);
 
-        // handle the timer if there is one
+        // handle the timer if there is one (on the UI thread, which runs its ticks)
         if (displayTime > TimeSpan.Zero && displayTime < TimeSpan.FromDays(1)) {
-          PostBmsTimeout.Interval = (int)displayTime.TotalMilliseconds;
-          PostBmsTimeout.Enabled = true;
+          Program.Invoke(() => {
+            PostBmsTimeout.Interval = (int)displayTime.TotalMilliseconds;
+            PostBmsTimeout.Enabled = true;
+          });
         }
       }
     }
@@ -764,8 +766,8 @@ namespace winboingo {
     }
 
     private void StartLogout() {
-      if (VPNState == VPN.CONNECTED) {
-        Bal.DisconnectVPN();
+      // wait for the VPN to go down, unless it can't be taken down
+      if (VPNState == VPN.CONNECTED && Bal.DisconnectVPN() == Bal.Errors.SUCCESS) {
         return;
       }
 

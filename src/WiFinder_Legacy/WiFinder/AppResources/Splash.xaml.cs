@@ -14,13 +14,13 @@ namespace CaldeRia
 
         private void Splash_Loaded(object sender, RoutedEventArgs e)
         {
-            IAsyncResult ia = null;
+            // the callback gets its own result: it can run before BeginInvoke returns
             AsyncCallback cb = ar =>
                                {
-                                   App.Current.ApplicationInitialize.EndInvoke(ia);
+                                   App.Current.ApplicationInitialize.EndInvoke(ar);
                                    Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Invoker) (Close));
                                };
-            ia = App.Current.ApplicationInitialize.BeginInvoke(this, cb, null);
+            App.Current.ApplicationInitialize.BeginInvoke(this, cb, null);
         }
     }
 }

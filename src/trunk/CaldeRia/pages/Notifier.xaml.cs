@@ -131,7 +131,7 @@ namespace CaldeRia
             _actionHandler();
         }
 
-        // We can be called from the BAL thread.
+        // The FSM raises this on the UI thread, also for events from the BAL thread.
 
         private void OnFSMStateChanged(object sender, FSMEventArgs e)
         {

@@ -75,7 +75,7 @@ namespace CaldeRia
             _mtti = new MinimizeToTrayInstance(_window, _notifier, _notifyIconCMS);
         }
 
-        // We can be called from the BAL thread.
+        // The FSM raises this on the UI thread, also for events from the BAL thread.
 
         private void OnFSMStateChanged(object sender, FSMEventArgs e)
         {
@@ -350,7 +350,11 @@ namespace CaldeRia
                     {
                         Utils.Async(() =>
                         {
-                            new SoundPlayer((Stream)CM.Whoosh).PlaySync();
+                            using (Stream whoosh = CM.Whoosh)
+                            using (SoundPlayer player = new SoundPlayer(whoosh))
+                            {
+                                player.PlaySync();
+                            }
                         });
                     }
                 }

@@ -15,14 +15,15 @@ namespace CaldeRia
             // their own line.
             if (PartialLine.Length > 0 && PartialLine[PartialLine.Length - 1] == '\n')
             {
-                WriteLine(PartialLine.ToString());
-                PartialLine.Length = 0;
+                WriteLine(string.Empty);
             }
         }
 
         public override void WriteLine(string message)
         {
-            Bal.Trace(message);
+            // a header written before the message (TraceEvent) goes on its line
+            Bal.Trace(PartialLine + message);
+            PartialLine.Length = 0;
         }
     }
 }

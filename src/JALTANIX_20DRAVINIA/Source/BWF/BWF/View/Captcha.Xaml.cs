@@ -98,8 +98,8 @@ namespace CaldeRia
             }
             else
             {
-                // Fetch a new picture
-                DisplayNewPuzzleHyperlink_Click(null, null);
+                // Restart the text download
+                SwitchToTextHyperlink_Click(null, null);
             }
         }
 
@@ -134,7 +134,6 @@ namespace CaldeRia
             {
                 // First, try to download the image.
                 Uri puzzleUri = new Uri( url );
-                var request = System.Net.WebRequest.CreateDefault( puzzleUri );
 
                 // Start a Bitmap fetch, then do work when it's over.
                 BitmapImage result = new BitmapImage();
@@ -144,8 +143,13 @@ namespace CaldeRia
 
                 result.BeginInit();
                 result.CacheOption = BitmapCacheOption.None;
-                result.StreamSource = request.GetResponse().GetResponseStream(); // This pops to other thread because of all the Stream prep.
+                result.CreateOptions = BitmapCreateOptions.IgnoreImageCache; // A new puzzle each time, not the one seen before.
+                result.UriSource = puzzleUri; // A web download pops to other thread and ends in DownloadCompleted or DownloadFailed.
                 result.EndInit();
+                if (!result.IsDownloading)
+                {
+                    this.DownloadImagePuzzleDone( result ); // A local file is read at once, with no download events.
+                }
             }
             catch ( Exception e )
             {
@@ -175,8 +179,6 @@ namespace CaldeRia
             }
             else
             {
-                // The image is bound, so dispose the stream.
-                bmi.StreamSource.Dispose();
                 _imageError = false;
                 errorText.Visibility = Visibility.Hidden;
             }

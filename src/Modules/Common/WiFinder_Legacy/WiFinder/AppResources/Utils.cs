@@ -207,9 +207,11 @@ namespace CaldeRia
             // Launch the browser process
             try
             {
-                Process process = new Process();
-                process.StartInfo = processStartInfo;
-                process.Start();
+                using (Process process = new Process())
+                {
+                    process.StartInfo = processStartInfo;
+                    process.Start();
+                }
             }
             catch (Exception e)
             {
@@ -395,8 +397,14 @@ namespace CaldeRia
         {
             try
             {
-                string browserName = (string)Registry.CurrentUser.OpenSubKey(@"Software\Clients\StartMenuInternet", false).GetValue(null, null);
-                return (string)Registry.LocalMachine.OpenSubKey(@"Software\Clients\StartMenuInternet\" + browserName + @"\shell\open\command").GetValue(null, null);
+                using (RegistryKey clients = Registry.CurrentUser.OpenSubKey(@"Software\Clients\StartMenuInternet", false))
+                {
+                    string browserName = (string)clients.GetValue(null, null);
+                    using (RegistryKey command = Registry.LocalMachine.OpenSubKey(@"Software\Clients\StartMenuInternet\" + browserName + @"\shell\open\command"))
+                    {
+                        return (string)command.GetValue(null, null);
+                    }
+                }
             }
             catch
             {
