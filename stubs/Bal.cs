@@ -629,7 +629,7 @@ public static class Bal
         string text = W("post_text"), url = W("post_url");
         var postBms = PostBms;
         if (text != "" && postBms != null)
-            postBms(TimeSpan.FromSeconds(60), text, text.StartsWith("<"), null);
+            postBms(TimeSpan.FromSeconds(W("post_seconds") == "" ? 60 : int.Parse(W("post_seconds"))), text, text.StartsWith("<"), null);
         var postAuthUrl = PostAuthUrl;
         if (url != "" && postAuthUrl != null)
             postAuthUrl(url);

@@ -321,7 +321,7 @@ namespace CaldeRia
 
                 // The signature must match the file's content, and the publisher must be this program's.
                 if (!WinTrust.Verify(UPDATE_FILE_NAME)
-                    || certToValidate.Subject != X509Certificate.CreateFromSignedFile(typeof(App).Assembly.Location).Subject)
+                    || certToValidate.Subject != X509Certificate.CreateFromSignedFile(typeof(SoftwareUpdater).Assembly.Location).Subject)
                 {
                     throw new CryptographicException("update is not signed by this program's publisher");
                 }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Windows.Forms;
 using winboingo.Properties;
@@ -102,6 +103,8 @@ namespace winboingo.Tests
         public void ChangeAccountActivates()
         {
             Program.Activated = false;
+            // a connect window that an earlier test left open shows the account it was opened with
+            Fixture.OnUi(() => { UiForm.Get()?.Close(); return 0; });
             var dialog = OpenAccount();
             Assert.True(ProgramFixture.WaitFor(SignupShown));
             ChangeAccount(dialog, "other@example.com", "secret2");
@@ -265,6 +268,35 @@ namespace winboingo.Tests
             Assert.False(File.Exists(Fixture.DataFolder + "update.exe"));
         }
 
+        static void Run(string tool, string arguments)
+        {
+            using (var process = Process.Start(new ProcessStartInfo(tool, arguments) { UseShellExecute = false, RedirectStandardOutput = true })) {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        [Fact]
+        public void TamperedInstallerIsRefused()
+        {
+            // signed by a publisher whose certificate is trusted, then changed
+            string dir = Fixture.DataFolder, installer = dir + "tampered.exe";
+            File.Copy(typeof(AccountTests).Assembly.Location, installer, true);
+            Run("makecert", "-r -n \"CN=Dravinia Test Publisher\" -sv \"" + dir + "publisher.pvk\" \"" + dir + "publisher.cer\"");
+            Run("cert2spc", "\"" + dir + "publisher.cer\" \"" + dir + "publisher.spc\"");
+            Run("signcode", "-spc \"" + dir + "publisher.spc\" -v \"" + dir + "publisher.pvk\" \"" + installer + "\"");
+            var root = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            root.Open(OpenFlags.ReadWrite);
+            root.Add(new X509Certificate2(dir + "publisher.cer"));
+            root.Close();
+            byte[] bytes = File.ReadAllBytes(installer);
+            bytes[0x400] ^= 0xFF;
+            File.WriteAllBytes(installer, bytes);
+            Assert.Equal(Resources.SOFTWARE_UPDATE_FAILED_MESSAGE, UpdateSoftware(true, "5.1.0072.0", installer));
+            Assert.False(File.Exists(Fixture.DataFolder + "update.exe"));
+        }
+
         [Fact]
         public void DebugWindowShowsSupportInfoAndTogglesTheLog()
         {
@@ -282,6 +314,9 @@ namespace winboingo.Tests
             Assert.True(Bal.Logging);
             Bal.ReportUiReason("LOG_TEST_ON");
             Assert.Contains("LOG_TEST_ON", File.ReadAllText(log));
+            // a trace event's header stays on the line of its message
+            Trace.TraceInformation("TRACE_TEST_ON");
+            Assert.Contains("Information: 0 : TRACE_TEST_ON", File.ReadAllText(log));
             Fixture.OnUi(() => toggle.Checked = false);
             Assert.False(Bal.Logging);
             Bal.ReportUiReason("LOG_TEST_OFF");

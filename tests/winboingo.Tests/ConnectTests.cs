@@ -259,11 +259,13 @@ namespace winboingo.Tests
         [Fact]
         public void PostLoginMessageAndUrl()
         {
-            StartDravinia("post_text=Welcome aboard\npost_url=http://127.0.0.1:9/welcome\n");
+            StartDravinia("post_text=Welcome aboard\npost_seconds=7\npost_url=http://127.0.0.1:9/welcome\n");
             Tray("logoutToolStripMenuItem");
             Status(Resources.MVS_DRAVINIA_OPEN_STATUS);
             Assert.True(ProgramFixture.WaitFor(() => Log.Saw("PostAuthCallback with url = http://127.0.0.1:9/welcome")));
             Assert.True(ProgramFixture.WaitFor(() => Fixture.OnUi(() => Program.MainView.MessageLabel) == "Welcome aboard"));
+            // its display time ends on the UI thread's timer
+            Assert.True(ProgramFixture.WaitFor(() => Fixture.OnUi(() => Program.MainView.MessageLabel) == Resources.MVS_DRAVINIA_OPEN_MESSAGE));
         }
 
         [Fact]
