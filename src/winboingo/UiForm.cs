@@ -246,7 +246,9 @@ namespace winboingo {
                     t.Enabled = true;
                     if (Program.PlaySounds)
                         Program.Async(() => {
-                            new SoundPlayer(Resources.woosh).PlaySync();
+                            using (var woosh = Resources.woosh)
+                            using (var player = new SoundPlayer(woosh))
+                                player.PlaySync();
                         });
                 } else {
                     // if the opacity is zero, you get no events, so you kind of have to ignore the swooping - hence this test
