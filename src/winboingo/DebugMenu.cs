@@ -427,9 +427,10 @@ namespace winboingo
 		
 		void OpenLog(object sender, EventArgs e)
 		{
+			string log = Path.Combine(Program.DataPath, "boingolog.txt");
 			// no log after Erase, or before the first line is logged
-			if (File.Exists(Path.Combine(Program.DataPath, "boingolog.txt")))
-				Process.Start(Path.Combine(Program.DataPath, "boingolog.txt"));
+			if (File.Exists(log))
+				Process.Start(log);
 		}
 	}
 }
