@@ -272,9 +272,9 @@ public static class Bal
     public static void ReportUiReasonSync(string reason) { Log("UI " + reason); }
     public static void ReportUiReasonScanList(string reason) { Log("UI SCANLIST " + reason); }
 
-    public static void ReportUpdate(string a, string b, string c, string d, DateTime start, DateTime end)
+    public static void ReportUpdate(string kind, string url, string result, string detail, DateTime lastCheck, DateTime nextCheck)
     {
-        Log(string.Format("UPDATE {0} {1} {2} {3} {4:s} {5:s}", a, b, c, d, start, end));
+        Log(string.Format("UPDATE {0} {1} {2} {3} {4:s} {5:s}", kind, url, result, detail, lastCheck, nextCheck));
     }
 
     public static string GetServerSetting(string path)
