@@ -221,8 +221,7 @@ namespace CaldeRia
             try
             {
                 // Get and format BSN version number
-                string bsnver = "5.7.0191.0";
-                string[] vernum = bsnver.Split('.');
+                string[] vernum = Version.VersionNumber.Split('.');
                 vernum[0] = vernum[0].PadLeft(1, '0');
                 vernum[1] = vernum[1].PadLeft(2, '0');
                 vernum[2] = vernum[2].PadLeft(4, '0');
@@ -341,7 +340,7 @@ namespace CaldeRia
                                      }};
 
                 if (chain.Build(certToValidate)
-                    && FileVersionInfo.GetVersionInfo(UPDATE_FILE_NAME).FileVersion != "5.7.0191.0")
+                    && FileVersionInfo.GetVersionInfo(UPDATE_FILE_NAME).FileVersion != Version.VersionNumber)
                 {
                     Trace.TraceInformation("update ready");
                     UpdateReady = true;

@@ -99,7 +99,7 @@ namespace CaldeRia
         public string getSoftwareVersion()
         {
             Trace.TraceInformation("WindowExternal.getSoftwareVersion");
-            return "5.7.0191.0";
+            return Version.VersionNumber;
         }
 
         public string getClientMac()

@@ -42,7 +42,7 @@ namespace CaldeRia
 
             // Init client version labelText
             clientVersion.Content = String.Format(Properties.Resources.ClientVersionFormat,
-                                                    "5.7.0191.0",
+                                                    Version.VersionNumber,
                                                     Bal.Support.SCCCode);
 
             // Init checkbox states

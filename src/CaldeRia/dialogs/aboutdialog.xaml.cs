@@ -11,7 +11,7 @@ namespace CaldeRia
         public AboutDialog()
         {
             InitializeComponent();
-            version.Content = string.Format(Properties.Resources.AboutVersionFormat, "5.7.0191.0");
+            version.Content = string.Format(Properties.Resources.AboutVersionFormat, Version.VersionNumber);
             scc.Content = string.Format(Properties.Resources.AboutSCCFormat, Bal.Support.SCCCode); ;
         }
     }
