@@ -65,9 +65,8 @@ namespace CaldeRia
         {
             get
             {
-                BitmapImage icon = (Bal.NetworkStatus == Bal.NetworkStatuses.ONLINE ||
-                                    Bal.NetworkStatus == Bal.NetworkStatuses.DRAVINIA_ONLINE) ? _wifiOnlineIcon : _wifiAvailableIcon;
-                return icon;
+                return (Bal.NetworkStatus == Bal.NetworkStatuses.ONLINE ||
+                        Bal.NetworkStatus == Bal.NetworkStatuses.DRAVINIA_ONLINE) ? _wifiOnlineIcon : _wifiAvailableIcon;
             }
         }
 

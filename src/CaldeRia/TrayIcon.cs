@@ -85,7 +85,6 @@ namespace CaldeRia
             bool isDravinia = (Bal.NetworkStatus == Bal.NetworkStatuses.DRAVINIA_ONLINE);
             bool isFree = (Bal.NetworkStatus == Bal.NetworkStatuses.ONLINE);
             bool isOnline = (isFree || isDravinia);
-            bool isDraviniaActive = isDravinia;
             bool draviniaAvailable = !isOnline && Bal.AvailableNetwork != Bal.NetworkTypes.NONE;
 
             _notifyIconCMS.Items.Clear();
@@ -93,7 +92,7 @@ namespace CaldeRia
             _statusTSMI.Text = e._newState.DisplayString();
             _notifyIconCMS.Items.Add(_statusTSMI);
 
-            bool showLogoutAction = isOnline && isDraviniaActive &&
+            bool showLogoutAction = isOnline && isDravinia &&
                 e._newState != FSMState.GoOfflineStart && e._newState != FSMState.GoingOffline;
 
             bool showLoginAction = draviniaAvailable &&

@@ -378,9 +378,9 @@ namespace CaldeRia
 
             WebBrowser2 browser = (WebBrowser2)window.FindName("webBrowser");
 
-            Utils.RECT Utils_dot_RECT = GetClientRect(window);
-            browser.Height = Utils_dot_RECT.Height - (int)SystemParameters.CaptionHeight - (int)(((commandPanel.Visibility == Visibility.Visible) ? commandPanel.Height : 0));
-            browser.Width = Utils_dot_RECT.Width;
+            Utils.RECT clientRect = GetClientRect(window);
+            browser.Height = clientRect.Height - (int)SystemParameters.CaptionHeight - (int)(((commandPanel.Visibility == Visibility.Visible) ? commandPanel.Height : 0));
+            browser.Width = clientRect.Width;
 
             browser.ScriptingObject = scripted ? new WindowExternal(MainView.Current, _webHost, fsm) : null;
             browser.ShowSplash(Path.Combine(Config.DataPath, "splash.html"));

@@ -117,7 +117,7 @@ namespace CaldeRia
             {
                 _cookie = this.Cookie,
                 _answerValue = image ? imageAnswer.Text : textAnswer.Text,
-                _answerType = (Bal.CaptchaTypes)(image ? Constants.CaptchaTypeImage : Constants.CaptchaTypeText) // Actually, text and audio are the same as far as dowload server is concerned.
+                _answerType = image ? Constants.CaptchaTypeImage : Constants.CaptchaTypeText // Actually, text and audio are the same as far as dowload server is concerned.
             };
 
             Config.CaptchaJustAnswered = true;
