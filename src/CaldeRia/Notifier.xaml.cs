@@ -142,43 +142,34 @@ namespace CaldeRia
                 return;
             }
 
-            string sense = e._newState.DisplayString();
+            string title = e._newState.DisplayString();
 
             switch (e._newState)
             {
                 case FSMState.WiFiAvailable:
-                    bool sp = e._suppressPop || !Config.Notify;
-                    if (!sp)
+                    bool suppressPop = e._suppressPop || !Config.Notify;
+                    if (!suppressPop)
                     {
                         Bal.ReportUiReason(
                             Bal.AvailableNetwork == Bal.NetworkTypes.FREE ?
                             Constants.UIEventPopFreeAvailable : Constants.UIEventPopDraviniaAvailable);
                     }
 
-                    FSMState st = e._newState;
-                    string tt = sense;
-                    string at = CaldeRia.Properties.Resources.WiFiAvailableButtonLabel;
-                    ZeroAction ba = () =>
+                    Show(suppressPop, e._newState, title, null, CaldeRia.Properties.Resources.WiFiAvailableButtonLabel, () =>
                         {
                             _fsm.GoToNext(FSMEvent.GoOnline);
-                        };
-                    Show(sp, st, tt, null, at, ba);
+                        });
                     break;
 
                 case FSMState.GoOnlineFailed:
-                    bool sp3 = e._suppressPop;
-                    FSMState st3 = e._newState;
-                    string tt3 = sense;
-                    string at3 = CaldeRia.Properties.Resources.WiFiAvailableButtonLabel;
-                    ZeroAction ba3 = () =>
+                    Show(e._suppressPop, e._newState, title, null, CaldeRia.Properties.Resources.WiFiAvailableButtonLabel, () =>
                         {
                             _fsm.GoToNext(FSMEvent.GoOnline);
-                        };
-                    Show(sp3, st3, tt3, null, at3, ba3);
+                        });
                     break;
 
                 case FSMState.GoOnlineStart:
-                    ActionInvoked(false, e._newState, sense, null, null, null);
+                    ActionInvoked(false, e._newState, title, null, null, null);
                     _fadeOutTimer.Stop();
                     break;
 
@@ -193,11 +184,11 @@ namespace CaldeRia
                 case FSMState.Online:
                 case FSMState.GoOfflineFailed:
 
-                    Show(false, e._newState, sense, CaldeRia.Properties.Resources.ActionTitleOnline, null, null);
+                    Show(false, e._newState, title, CaldeRia.Properties.Resources.ActionTitleOnline, null, null);
                     break;
 
                 case FSMState.GoOfflineStart:
-                    ActionInvoked(false, e._newState, sense, null, null, null);
+                    ActionInvoked(false, e._newState, title, null, null, null);
                     _fadeOutTimer.Stop();
                     break;
 
