@@ -7,8 +7,7 @@ using System.Media;
 using System.Windows;
 using System.Windows.Threading;
 
-using CS = System.Windows.Forms.CheckState;
-using CM = CaldeRia.Properties.Resources;
+using Resource = CaldeRia.Properties.Resources;
 using WF = System.Windows.Forms;
 
 // TrayIcon wraps the system tray functionality into a single convenient class.
@@ -47,29 +46,29 @@ namespace CaldeRia
             _window = window;
             _notifier = notifier;
 
-            _statusTSMI = new WF.ToolStripMenuItem(CM.StatusContextItem, null, TrayIconEventHandler);
+            _statusTSMI = new WF.ToolStripMenuItem(Resource.StatusContextItem, null, TrayIconEventHandler);
             _statusTSMI.Enabled = false;
             _statusTSMI.Tag = ContextMenuId.Status;
 
-            _wifiActionTSMI = new WF.ToolStripMenuItem(CM.LogoutContextItem, null, TrayIconEventHandler);
+            _wifiActionTSMI = new WF.ToolStripMenuItem(Resource.LogoutContextItem, null, TrayIconEventHandler);
             _wifiActionTSMI.Tag = ContextMenuId.Connect;
 
-            _openTSMI = new WF.ToolStripMenuItem(CM.OpenAppContextItem, null, TrayIconEventHandler);
+            _openTSMI = new WF.ToolStripMenuItem(Resource.OpenAppContextItem, null, TrayIconEventHandler);
             _openTSMI.Tag = ContextMenuId.OpenApp;
 
-            _searchTSMI = new WF.ToolStripMenuItem(CM.SearchContextItem, null, TrayIconEventHandler);
+            _searchTSMI = new WF.ToolStripMenuItem(Resource.SearchContextItem, null, TrayIconEventHandler);
             _searchTSMI.Tag = ContextMenuId.SearchForHotspots;
 
-            _settingsTSMI = new WF.ToolStripMenuItem(CM.SettingsContextItem, null, TrayIconEventHandler);
+            _settingsTSMI = new WF.ToolStripMenuItem(Resource.SettingsContextItem, null, TrayIconEventHandler);
             _settingsTSMI.Tag = ContextMenuId.ShowSettings;
 
-            _aboutTSMI = new WF.ToolStripMenuItem(CM.AboutContextItem, null, TrayIconEventHandler);
+            _aboutTSMI = new WF.ToolStripMenuItem(Resource.AboutContextItem, null, TrayIconEventHandler);
             _aboutTSMI.Tag = ContextMenuId.ShowAbout;
 
-            _contactUsTSMI = new WF.ToolStripMenuItem(CM.ContactUsContextItem, null, TrayIconEventHandler);
+            _contactUsTSMI = new WF.ToolStripMenuItem(Resource.ContactUsContextItem, null, TrayIconEventHandler);
             _contactUsTSMI.Tag = ContextMenuId.ShowContactUs;
 
-            _exitTSMI = new WF.ToolStripMenuItem(CM.ExitContextItem, null, TrayIconEventHandler);
+            _exitTSMI = new WF.ToolStripMenuItem(Resource.ExitContextItem, null, TrayIconEventHandler);
             _exitTSMI.Tag = ContextMenuId.Exit;
 
             _mtti = new MinimizeToTrayInstance(_window, _notifier, _notifyIconCMS);
@@ -105,7 +104,7 @@ namespace CaldeRia
                 if (showLogoutAction || showLoginAction)
                 {
                     _wifiActionTSMI.Tag = (showLoginAction ? ContextMenuId.Connect : ContextMenuId.Disconnect);
-                    _wifiActionTSMI.Text = showLoginAction ? CM.LoginContextItem : CM.LogoutContextItem;
+                    _wifiActionTSMI.Text = showLoginAction ? Resource.LoginContextItem : Resource.LogoutContextItem;
                     _wifiActionTSMI.Enabled = !inProgress;
                     _notifyIconCMS.Items.Add(_wifiActionTSMI);
                 }
@@ -225,7 +224,7 @@ namespace CaldeRia
                 _window.ShowInTaskbar = true;
 
                 _notifyIcon = new WF.NotifyIcon();
-                _notifyIcon.Icon = CM.Dravinia;
+                _notifyIcon.Icon = Resource.Dravinia;
                 _notifyIcon.MouseClick += HandleMouseClicked;
                 _notifyIcon.ContextMenuStrip = _contextMenuStrip;
                 _notifyIcon.Visible = true;
@@ -251,7 +250,7 @@ namespace CaldeRia
 
                     case FSMState.WiFiAvailable:
                         _animateTimer.Stop();
-                        _notifyIcon.Icon = CM.Offline;
+                        _notifyIcon.Icon = Resource.Offline;
                         break;
 
                     case FSMState.GoOnlineStart:
@@ -273,12 +272,12 @@ namespace CaldeRia
 
                     case FSMState.Online:
                         _animateTimer.Stop();
-                        _notifyIcon.Icon = CM.Dravinia;
+                        _notifyIcon.Icon = Resource.Dravinia;
                         break;
 
                     case FSMState.GoOnlineFailed:
                         _animateTimer.Stop();
-                        _notifyIcon.Icon = CM.Offline;
+                        _notifyIcon.Icon = Resource.Offline;
                         break;
 
                     case FSMState.GoOfflineStart:
@@ -288,7 +287,7 @@ namespace CaldeRia
 
                     case FSMState.GoOfflineFailed:
                         _animateTimer.Stop();
-                        _notifyIcon.Icon = CM.Dravinia;
+                        _notifyIcon.Icon = Resource.Dravinia;
                         break;
 
                     case FSMState.GoingOnline:
@@ -317,7 +316,7 @@ namespace CaldeRia
                 int mode = (int)_animateTimer.Tag;
                 if (mode == 0)
                 {
-                    _notifyIcon.Icon = _animateOn ? CM.Offline : CM.Dravinia;
+                    _notifyIcon.Icon = _animateOn ? Resource.Offline : Resource.Dravinia;
                 }
                 _animateOn = !_animateOn;
             }
@@ -349,7 +348,7 @@ namespace CaldeRia
                     {
                         Utils.Async(() =>
                         {
-                            using (Stream whoosh = CM.Whoosh)
+                            using (Stream whoosh = Resource.Whoosh)
                             using (SoundPlayer player = new SoundPlayer(whoosh))
                             {
                                 player.PlaySync();
