@@ -241,7 +241,7 @@ namespace CaldeRia
         }
 
         /// <summary>
-        /// HandleBAL
+        /// InitializeBal
         /// </summary>
         private void InitializeBal()
         {
