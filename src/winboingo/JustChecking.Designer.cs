@@ -148,7 +148,7 @@ namespace winboingo
             this.buttonAcceptHelp.Size = new System.Drawing.Size(20, 20);
             this.buttonAcceptHelp.TabIndex = 3;
             this.buttonAcceptHelp.UseVisualStyleBackColor = true;
-            this.buttonAcceptHelp.Click += new System.EventHandler(buttonAcceptHelp_Connect);
+            this.buttonAcceptHelp.Click += new System.EventHandler(buttonAcceptHelp_Click);
             // 
             // buttonAutoconnectHelp
             // 

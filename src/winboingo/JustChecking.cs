@@ -41,15 +41,14 @@ namespace winboingo
             EulaForm.Pop("help.html#autoconnect");
         }
 
-        private void buttonAcceptHelp_Connect(object sender, EventArgs e)
+        private void buttonAcceptHelp_Click(object sender, EventArgs e)
         {
             EulaForm.Pop("help.html#tos");
         }
 
 		private void showFaq(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			string linkName = e.Link.Name;
-			switch (linkName)
+			switch (e.Link.Name)
 			{
 				case "0":
 					EulaForm.Pop("help.html");
