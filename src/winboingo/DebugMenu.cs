@@ -338,13 +338,13 @@ namespace winboingo
 			if (Program.DesignMode) return;
 			
 			clientData.Rows.Add(new Object[] {
-				"Version", "5.1.0071.0" });
+				"Version", Version.VersionNumber });
 
 			clientData.Rows.Add(new Object[] {
-				"Build Date", "$Date: 2012-10-08 11:40:46 -0700 (Mon, 08 Oct 2012) $" });
+				"Build Date", Version.Date });
 
 			clientData.Rows.Add(new Object[] {
-				"Build Revision", "$Revision: 20720 $" });
+				"Build Revision", Version.Revision });
 
 			clientData.Rows.Add(new Object[] {
 				"Build Branch", "$HeadURL: https://svn.vendor.example/svn/clientdev/trunk/cpp/boingowifi/win/project/Version.cs $" });

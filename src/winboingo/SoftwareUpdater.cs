@@ -67,8 +67,7 @@ namespace winboingo
 		private bool CheckExe()
 		{
 			try {
-				string versionString = "5.1.0071.0";
-				string[] versionComponents = versionString.Split('.');
+				string[] versionComponents = Version.VersionNumber.Split('.');
 				versionComponents[0] = versionComponents[0].PadLeft(1, '0');
 				versionComponents[1] = versionComponents[1].PadLeft(2, '0');
 				versionComponents[2] = versionComponents[2].PadLeft(4, '0');
@@ -198,7 +197,7 @@ namespace winboingo
 				};
 				if (chain.Build(cert))
 				{
-					if (FileVersionInfo.GetVersionInfo(UPDATE_FILE_NAME).FileVersion != "5.1.0071.0")
+					if (FileVersionInfo.GetVersionInfo(UPDATE_FILE_NAME).FileVersion != Version.VersionNumber)
 					{
 						Trace.TraceInformation("update ready");
 						UpdateReady = true;

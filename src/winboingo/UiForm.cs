@@ -123,7 +123,7 @@ namespace winboingo {
 
             public string getSoftwareVersion() {
                 Trace.TraceInformation("WindowExternal.getSoftwareVersion");
-                return "5.1.0071.0";
+                return Version.VersionNumber;
             }
 
             public string getClientMac() {
