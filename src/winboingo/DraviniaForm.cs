@@ -36,7 +36,7 @@ namespace winboingo
 					if (m.Result.ToInt32() == (int)HitTest.Client && Moveable)
 						m.Result = (IntPtr)HitTest.TitleBar;
 					break;
-				case (int)WindowMessages.WM_NCLBUTTONDBLCLCK:
+				case (int)WindowMessages.WM_NCLBUTTONDBLCLK:
 					break;
 				default:
 					base.WndProc(ref m);
@@ -88,7 +88,7 @@ namespace winboingo
 		{
 			WM_NCHITTEST = 0x84,
 
-			WM_NCLBUTTONDBLCLCK = 0xa3
+			WM_NCLBUTTONDBLCLK = 0xa3
 		}
 	}
 }

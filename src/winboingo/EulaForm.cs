@@ -252,7 +252,7 @@ namespace winboingo
 			
 			public void NavigateError(object pDisp, ref object url, ref object frame, ref object statusCode, ref bool cancel)
 			{
-				((WebBrowser2)Parent).OnNavigateError((String)url, (int)statusCode);
+				Parent.OnNavigateError((String)url, (int)statusCode);
 			}
 		}
 	}

@@ -393,11 +393,9 @@ namespace winboingo {
 
         void PopAnimationTimerCallback(object o)
         {
-            Program.ZeroAction a = null;
             try
             {
-                if (a == null)
-                    a = delegate
+                Program.Invoke(delegate
                 {
                     // Do not lock, just assume that Dismissing, CurrentPopFullyShown cannot change while animating
                     if (Dismissing)
@@ -406,7 +404,7 @@ namespace winboingo {
                         OpacityHack = 0;
                         if (OpacityHack == 0)
                         {
-                            PopAnimationTimer.Change(-1, -1);
+                            PopAnimationTimer.Change(Timeout.Infinite, Timeout.Infinite);
                             CurrentPopFullyShown = false;
                         }
                         return;
@@ -451,20 +449,19 @@ namespace winboingo {
                             if (OpacityHack == 0)
                             {
                                 // Fade-out complete
-                                PopAnimationTimer.Change(-1, -1);
+                                PopAnimationTimer.Change(Timeout.Infinite, Timeout.Infinite);
                                 CurrentPopFullyShown = false;
                                 Trace.TraceInformation("fade-out complete");
                                 Bal.ReportUiReason("POP_NOTIFYWINDOW_FADEOUT");
                             }
                         }
                     }
-                };
-                Program.Invoke(a);
+                });
             }
             catch (InvalidOperationException x)
             {
                 Trace.TraceInformation("(expected) InvalidOperation in PopAnimationTimer: {0}", x);
-                PopAnimationTimer.Change(-1, -1);
+                PopAnimationTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 return;
             }
         }
