@@ -227,7 +227,7 @@ namespace winboingo
 			/// <param name="i">The image to paint (BMP or other reconstructable format)</param>
 			/// <param name="destRect">The destination rectangle</param>
 			/// <param name="srcScalableArea">The area of the src image that is scalable</param>
-			private static void DrawExplodedImaage(Graphics g, Image i, RectangleF destRect, RectangleF srcScalableArea)
+			private static void DrawExplodedImage(Graphics g, Image i, RectangleF destRect, RectangleF srcScalableArea)
 			{
 				/* First, set up the variables for source rectangles */
 				float srcSourceX = 0,
@@ -434,7 +434,7 @@ namespace winboingo
 				SizeF sizeToUse = measuredSize.Size + new SizeF { Width = 40, Height = 50 };
 				PointF screenPointToUse = (PointF)(Point - BubbleImageOffset) - new SizeF { Height = sizeToUse.Height };
 
-				DrawExplodedImaage(
+				DrawExplodedImage(
 					g,
 					Properties.Resources.bubble,
 					new RectangleF { Location = screenPointToUse, Size = sizeToUse },
@@ -922,14 +922,14 @@ namespace winboingo
 			{
 				SliderCapture=true;
 				Dragged = false;
-				CaptureStart=CaptureStart=e.Location;
+				CaptureStart=e.Location;
 				return;
 			}
 
 
 			SliderCapture = false;
 			Dragged = false;
-			CaptureStart = CaptureStart = e.Location;
+			CaptureStart = e.Location;
 		}
 		private void MapControl_MouseUp(object sender, MouseEventArgs e)
 		{
@@ -1330,7 +1330,7 @@ namespace winboingo
 				{
 					Bitmap bm = new Bitmap(TileSize, TileSize);
 					Graphics bg = Graphics.FromImage(bm);
-					bg.DrawString(e.ToString(), new Font("arial", 8), new SolidBrush(Color.White), new RectangleF(0, 0, 256, 256));
+					bg.DrawString(e.ToString(), new Font("arial", 8), new SolidBrush(Color.White), new RectangleF(0, 0, TileSize, TileSize));
 					return bm;
 				}
 			}
