@@ -1,9 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Security.Cryptography.X509Certificates;
 
 /// <summary>
 /// Checks a file's Authenticode signature with Windows' WinVerifyTrust: the signature matches the file's
-/// content and its certificate chains to a trusted root. Both clients' software updaters use it.
+/// content, its certificate chains to a trusted root, and its publisher is the one that signed this program.
+/// Both clients' software updaters use it.
 /// </summary>
 static class WinTrust
 {
@@ -41,7 +43,8 @@ static class WinTrust
 	static extern int WinVerifyTrust(IntPtr window, ref Guid action, ref Data data);
 
 	/// <summary>
-	/// True when the file's signature is intact and trusted; throws where wintrust.dll is missing.
+	/// True when the file's signature is intact and trusted and its publisher is this program's; throws where
+	/// wintrust.dll is missing.
 	/// </summary>
 	internal static bool Verify(string path)
 	{
@@ -51,7 +54,8 @@ static class WinTrust
 			Marshal.StructureToPtr(file, filePointer, false);
 			var data = new Data { Size = Marshal.SizeOf(typeof(Data)), UiChoice = WTD_UI_NONE, UnionChoice = WTD_CHOICE_FILE, FileInfo = filePointer };
 			Guid action = WINTRUST_ACTION_GENERIC_VERIFY_V2;
-			return WinVerifyTrust(IntPtr.Zero, ref action, ref data) == 0;
+			return WinVerifyTrust(IntPtr.Zero, ref action, ref data) == 0
+				&& X509Certificate.CreateFromSignedFile(path).Subject == X509Certificate.CreateFromSignedFile(typeof(WinTrust).Assembly.Location).Subject;
 		} finally {
 			Marshal.DestroyStructure(filePointer, typeof(FileInfo));
 			Marshal.FreeHGlobal(filePointer);

@@ -319,8 +319,7 @@ namespace CaldeRia
                 var certToValidate = new X509Certificate2(X509Certificate.CreateFromSignedFile(UPDATE_FILE_NAME));
 
                 // The signature must match the file's content, and the publisher must be this program's.
-                if (!WinTrust.Verify(UPDATE_FILE_NAME)
-                    || certToValidate.Subject != X509Certificate.CreateFromSignedFile(typeof(SoftwareUpdater).Assembly.Location).Subject)
+                if (!WinTrust.Verify(UPDATE_FILE_NAME))
                 {
                     throw new CryptographicException("update is not signed by this program's publisher");
                 }

@@ -181,7 +181,7 @@ namespace winboingo
 			try {
 				var cert = new X509Certificate2(X509Certificate.CreateFromSignedFile(UPDATE_FILE_NAME));
 				// the signature must match the file's content, and the publisher must be this program's
-				if (!WinTrust.Verify(UPDATE_FILE_NAME) || cert.Subject != X509Certificate.CreateFromSignedFile(typeof(Program).Assembly.Location).Subject)
+				if (!WinTrust.Verify(UPDATE_FILE_NAME))
 					throw new CryptographicException("update is not signed by this program's publisher");
 				X509Chain chain = new X509Chain {
 					ChainPolicy = {
